@@ -1,0 +1,6 @@
+namespace iAnywhere.QAnywhere.ClientImpl
+{
+    abstract class HistoryRepository : BaseRepository
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace iAnywhere.VSPackage.SQLAnywhere
+{
+   enum CmdLineOptionType {
+      Bool,
+      String,
+      StringArray,
+   }
+}

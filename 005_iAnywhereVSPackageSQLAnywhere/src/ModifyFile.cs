@@ -1,0 +1,7 @@
+namespace iAnywhere.VSPackage.SQLAnywhere
+{
+   enum ModifyFile {
+      Add,
+      Remove,
+   }
+}
