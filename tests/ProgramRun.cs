@@ -1,0 +1,24 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Tests
+{
+    // runs one of the built programs under mono and collects what it prints
+    static class ProgramRun
+    {
+        public static int Run(string exe, string args, string workDir, out string output)
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe) + "\" " + args);
+            psi.UseShellExecute = false;
+            psi.RedirectStandardOutput = true;
+            psi.WorkingDirectory = workDir ?? Path.GetTempPath();
+            using (Process p = Process.Start(psi))
+            {
+                output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return p.ExitCode;
+            }
+        }
+    }
+}
