@@ -202,7 +202,7 @@ namespace Sap
     [UnmanagedFunctionPointer (CallingConvention.StdCall, CharSet = CharSet.Unicode)]
     internal unsafe delegate int ADNCb_DescribeParamter(IntPtr connHandle, IntPtr parmsHandle, Int32 index, Int32 dir, Int32 type, out string sqlstate);
     [UnmanagedFunctionPointer (CallingConvention.StdCall, CharSet = CharSet.Unicode)]
-    internal unsafe delegate int ADNCb_DescribeNextResultSet(IntPtr connHandle, out Int32 numCols, out ManagedColDesc[] types, out IntPtr dataReaderHandle, out string sqlstate);
+    internal unsafe delegate int ADNCb_DescribeNextResultSet(IntPtr connHandle, out Int32 numCols, out IntPtr types, out IntPtr dataReaderHandle, out string sqlstate);
     [UnmanagedFunctionPointer (CallingConvention.StdCall, CharSet = CharSet.Unicode)]
     internal unsafe delegate int ADNCb_Execute (IntPtr stmtHandle, out string sqlstate);
     [UnmanagedFunctionPointer (CallingConvention.StdCall, CharSet = CharSet.Unicode)]
@@ -432,9 +432,19 @@ namespace Sap
     }
 
     [System.Security.Permissions.PermissionSetAttribute(System.Security.Permissions.SecurityAction.LinkDemand, Name="FullTrust")] 
-    private static int ADNCb_DescribeNextResultSet_call(IntPtr connHandle, out Int32 numCols, out ManagedColDesc[] types, out IntPtr dataReaderHandle, out string sqlstate) {
+    private static int ADNCb_DescribeNextResultSet_call(IntPtr connHandle, out Int32 numCols, out IntPtr types, out IntPtr dataReaderHandle, out string sqlstate) {
       SAClrConn conn = (SAClrConn) s_Conns[connHandle];
-      return conn.DescribeNextResultSet (out numCols, out types, out dataReaderHandle, out sqlstate);
+      ManagedColDesc[] descs;
+      int ret = conn.DescribeNextResultSet (out numCols, out descs, out dataReaderHandle, out sqlstate);
+      // Mono marshals no array out of a call-back: hand the descriptions over as one block.
+      types = IntPtr.Zero;
+      if (descs != null) {
+        int size = Marshal.SizeOf(typeof(ManagedColDesc));
+        types = Marshal.AllocCoTaskMem(size * descs.Length);
+        for (int i = 0; i < descs.Length; i++)
+          Marshal.StructureToPtr(descs[i], types + i * size, false);
+      }
+      return ret;
     }
 
     [System.Security.Permissions.PermissionSetAttribute(System.Security.Permissions.SecurityAction.LinkDemand, Name="FullTrust")] 

@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Tests
+{
+    // drives the CLR external environment as the native glue's stand-in does: request lines on
+    // standard input, against the test database
+    public class ClrEnvironmentTests
+    {
+        const string Assembly = @"12345678.\UserMethods.dll::UserMethods.Methods.";
+
+        static string Run(params string[] requests)
+        {
+            string exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../007_Sap/bin/Debug/net48/Sap.exe"));
+            string output;
+            Assert.Equal(0, ProgramRun.Run(exe, "eng demo dba sql", AppDomain.CurrentDomain.BaseDirectory, String.Join("\n", requests) + "\n", out output));
+            return output;
+        }
+
+        [Fact]
+        public void ArgumentsAndReturnValue()
+        {
+            Assert.Contains("return: 42", Run(Assembly + "Add(int, string)int|2|40"));
+        }
+
+        [Fact]
+        public void OutAndRefArguments()
+        {
+            string output = Run(Assembly + "Swap(ref int, out string)|21");
+            Assert.Contains("out 1: 42", output);
+            Assert.Contains("out 2: was 21", output);
+        }
+
+        [Fact]
+        public void ResultSetRows()
+        {
+            Assert.Contains("columns: n label\nrow: 1 row 1\nrow: 2 row 2\n", Run(Assembly + "Numbers(int, IDataReader[])|2"));
+        }
+
+        [Fact]
+        public void SqlThroughTheServerSideConnection()
+        {
+            string output = Run(Assembly + "CountNotes(string)int|a", Assembly + "CountNotes(string)int|b");
+            Assert.Contains("return: 1\n", output);
+            Assert.Contains("return: 2\n", output);
+        }
+
+        [Fact]
+        public void ConsoleOutput()
+        {
+            Assert.Contains("hello you\n", Run(Assembly + "Hello(string)|you"));
+        }
+
+        [Fact]
+        public void BadSignatureAndUnknownType()
+        {
+            string output = Run("bad", Assembly + "Add(int, foo)int|1|2");
+            Assert.Contains("error: Invalid method signature: 'bad'", output);
+            Assert.Contains("error: Invalid data type: 'foo'", output);
+        }
+
+        [Fact]
+        public void ExceptionInTheUserMethod()
+        {
+            Assert.Contains("error: the user method failed", Run(Assembly + "Fail()int"));
+        }
+    }
+}
