@@ -96,6 +96,33 @@ namespace iAnywhere.QAnywhere.ClientImpl
             return ret;
         }
 
+        public static String GetString(String key, String parm)
+        {
+            String fmt = ResMan.GetString(key);
+            return String.Format(fmt, parm);
+        }
+
+        public static String GetString(String key)
+        {
+            String ret = null;
+            lock (syncObj)
+            {
+                if (!cache.TryGetValue(key, out ret))
+                {
+                    ret = (msgs == null) ? null : msgs.GetString(key);
+                    if (ret != null)
+                    {
+                        cache.Add(key, ret);
+                    }
+                    else
+                    {
+                        ret = key;
+                    }
+                }
+            }
+            return ret;
+        }
+
         public static String GetString(ResID stringID)
         {
             String ret = null;
@@ -298,7 +325,90 @@ namespace iAnywhere.QAnywhere.ClientImpl
         IDS_COPYRIGHT_11                        , // 0xA0 (160)
         IDS_COPYRIGHT_12                        , // 0xA1 (161)
         IDS_QANYLIB_NULL_MSG                    , // 0xA2 (162)
-        IDS_QANYLIB_INVALID_PROP_NAME             // 0xA3 (163)
+        IDS_QANYLIB_INVALID_PROP_NAME           , // 0xA3 (163)
+        CANT_SYNC,
+        ERR_CONNECTING_TO_MSG_STORE,
+        ERR_GLOBAL_PROPS_CONNECTION_FAILED,
+        ERR_MESSAGE_PROPS_CONNECTION_FAILED,
+        ERR_MSG_END_OF_MESSAGE,
+        ERR_MSG_NOT_IN_MEMORY,
+        ERR_MSG_STORE_CONNECTION_FAILED,
+        ERR_SYNCSTAT_CONNECTION_FAILED,
+        NO_CONNECTIVITY,
+        PAR1,
+        PAR2,
+        PAR3,
+        PARSE_EXCEPTION_BADTOKEN,
+        QAWIN_INI_PARSE_EXCEPTION,
+        QAWIN_INI_READ_FAILURE,
+        RECEIVED_MALFORMED_MSG,
+        RECEIVED_MSG,
+        SA_COPYRIGHT_BAR,
+        SA_VERSION_BANNER,
+        SA_COPYRIGHT,
+        SA_COPYRIGHT_2,
+        SA_COPYRIGHT_3,
+        SA_COPYRIGHT_4,
+        SA_COPYRIGHT_5,
+        SA_COPYRIGHT_6,
+        SA_COPYRIGHT_7,
+        SA_COPYRIGHT_8,
+        SA_COPYRIGHT_9,
+        SA_COPYRIGHT_10,
+        SA_COPYRIGHT_11,
+        SA_COPYRIGHT_12,
+        SHRD_E1001,
+        SHRD_E1002,
+        SHRD_E1003,
+        SHRD_E1004,
+        SHRD_E1005,
+        SHRD_E1006,
+        SHRD_E4004,
+        SHRD_E5002,
+        SHRD_E5003,
+        SHRD_E5010,
+        SHRD_E5011,
+        SHRD_E7000,
+        SHRD_E7001,
+        SHRD_E7002,
+        SHRD_E7003,
+        SHRD_E7004,
+        SHRD_E7005,
+        SHRD_E7006,
+        SHRD_E7007,
+        SHRD_E7009,
+        SHRD_E7010,
+        SHRD_E7011,
+        SHRD_E7012,
+        SHRD_E7014,
+        SHRD_E7015,
+        SHRD_E8001,
+        SHRD_E8007,
+        SHRD_E8008,
+        SHRD_E8009,
+        SHRD_E8010,
+        SHRD_E8011,
+        SHRD_I0003,
+        SHRD_I0004,
+        SHRD_I0007,
+        SHRD_I0009,
+        SHRD_I0011,
+        SHRD_I0012,
+        SHRD_I0020,
+        SHRD_I0026,
+        SHRD_I0027,
+        SHRD_T0001,
+        STR_CANNOT_WRITE_TO_MSG,
+        STR_ExpressionUnparser_ParseFailed_with_token_,
+        STR_INVALID_GET_PROP,
+        STR_INVALID_PROPNAME,
+        STR_INVALID_SET_PROP,
+        STR_NOT_IN_READING_MODE,
+        STR_PROP_WRONG_TYPE,
+        STR_READ_CONTENT_ERROR,
+        STR_UNCOMPRESS_ERR,
+        STR_WRITE_CONTENT_ERROR,
+        THREAD_ERROR
     }
 
 }

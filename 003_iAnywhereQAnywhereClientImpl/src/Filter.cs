@@ -7,6 +7,9 @@ namespace iAnywhere.QAnywhere.ClientImpl
 	/// </summary>
 	abstract class Filter
 	{
+		// the ascending sort order
+		public const int DIRECTION_ASC = 0;
+
 		protected int totalParams;
 		protected string[] orderBy;
 

@@ -625,12 +625,6 @@ namespace iAnywhere.QAnywhere.ClientImpl
 		PlusType
 	}
 
-	interface BaseObj
-	{
-		object GetVal(string key);
-		void SetVal(string key, object val);
-	}
-
 	interface BaseMessageObject : BaseObj
 	{
 		string MsgId{get;set;}

@@ -1,7 +1,6 @@
 namespace iAnywhere.QAnywhere.ClientImpl
 {
   using System.Collections;
-  using iAnywhere.QAnywhere.Client;
   
   internal class ULMessageRepository : MessageRepository 
   {
