@@ -527,7 +527,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
             lock (mgrLock) {
             CheckIsOpen();
 
-            return new BrowseEnumerator(BrowseTypes.BROWSE_BY_QUEUE, address, this);
+            return new BrowseEnumerator(BrowseTypes.BROWSE_BY_QUEUE, Utility.ToCanonicalAddress(TransformAddress(address)), this);
             }
         }
 

@@ -41,8 +41,6 @@ namespace iAnywhere.QAnywhere.ClientImpl
                 parent.LogError(ResMan.GetString(ResID.CANT_SYNC), e.Message, ErrorCodes.GET_MSG);
                 agentParams.ServerReachable = false;
             }
-            if (!doSleep)
-                return;
             SleepThread(agentParams.SchedulePeriod * 1000);
         }
 

@@ -19,11 +19,13 @@ namespace iAnywhere.Data.UltraLite
             { @"\bcurrent\s+date\b", "date('now','localtime')" },
             { @"\bcurrent\s+time\b", "time('now','localtime')" },
             { @"\blong\s+binary\b", "blob" },
+            { @"\bbyte_length\s*\(", "length(" },
             { @"\bunsigned\s+bigint\b", "bigint" },
             { @"\binteger\b", "int" },
             { @"\bforeign\s+key\s+\w+\s*\(", "foreign key (" },
             { @"\bglobal\s+temporary\s+table\b", "table" },
-            { @"\b(datediff|dateadd|datepart)\s*\(\s*(\w+)\s*,", "$1('$2'," }
+            { @"\b(datediff|dateadd|datepart)\s*\(\s*(\w+)\s*,", "$1('$2'," },
+            { @"\bselect\s+(\w+\.value)\s+from\b", "select ul_compare_value($1) from" }
         };
 
         private static bool registered;
@@ -61,6 +63,12 @@ namespace iAnywhere.Data.UltraLite
             return sql;
         }
 
+        // whether a query selects an "if ... endif"
+        internal static bool SelectsIf(string sql)
+        {
+            return Regex.IsMatch(sql, @"^\s*select\s+if\b", RegexOptions.IgnoreCase);
+        }
+
         // the name that a "create publication" statement creates, else null
         internal static string PublicationName(string sql)
         {
@@ -70,7 +78,8 @@ namespace iAnywhere.Data.UltraLite
 
         internal static ULException Error(SqliteException e)
         {
-            int code = e.Message.Contains("no such table") ? ULSQLCode.SQLE_TABLE_NOT_FOUND : ULSQLCode.SQLE_ERROR;
+            int code = e.Message.Contains("no such table") ? ULSQLCode.SQLE_TABLE_NOT_FOUND
+                : e.Message.Contains("UNIQUE constraint failed") ? ULSQLCode.SQLE_PRIMARY_KEY_NOT_UNIQUE : ULSQLCode.SQLE_ERROR;
             return new ULException(e.Message, code);
         }
 
@@ -82,6 +91,7 @@ namespace iAnywhere.Data.UltraLite
             SqliteFunction.RegisterFunction(typeof(DatePart));
             SqliteFunction.RegisterFunction(typeof(DayName));
             SqliteFunction.RegisterFunction(typeof(ServerNotification));
+            SqliteFunction.RegisterFunction(typeof(CompareValue));
             registered = true;
         }
 
@@ -132,6 +142,24 @@ namespace iAnywhere.Data.UltraLite
             public override object Invoke(object[] args)
             {
                 return ToDate(args[0]).DayOfWeek.ToString();
+            }
+        }
+
+        // A property value as the store compares it: a string that holds a number compares as
+        // that number.
+        [SqliteFunction(Name = "ul_compare_value", Arguments = 1, FuncType = FunctionType.Scalar)]
+        private class CompareValue : SqliteFunction
+        {
+            public override object Invoke(object[] args)
+            {
+                long l;
+                double d;
+                string s = args[0] as string;
+                if (s != null && Int64.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out l))
+                    return l;
+                if (s != null && Double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
+                    return d;
+                return args[0];
             }
         }
 

@@ -109,7 +109,7 @@ namespace iAnywhere.Data.UltraLite
             SqliteCommand cmd = Build();
             try
             {
-                return new ULDataReader(cmd.ExecuteReader());
+                return new ULDataReader(cmd.ExecuteReader(), SqlDialect.SelectsIf(CommandText));
             }
             catch (SqliteException e)
             {

@@ -26,7 +26,7 @@ namespace iAnywhere.Data.UltraLite
             using (SqliteConnection conn = new SqliteConnection("Data Source=" + file))
             {
                 conn.Open();
-                using (SqliteCommand cmd = new SqliteCommand("create table ul_options (name varchar(128) primary key, value varchar(2048)); create table ul_publications (name varchar(128) primary key)", conn))
+                using (SqliteCommand cmd = new SqliteCommand("pragma journal_mode = wal; create table ul_options (name varchar(128) primary key, value varchar(2048)); create table ul_publications (name varchar(128) primary key)", conn))
                     cmd.ExecuteNonQuery();
             }
         }
@@ -101,7 +101,7 @@ namespace iAnywhere.Data.UltraLite
 
         public ULTransaction BeginTransaction()
         {
-            transaction = new ULTransaction(this, conn.BeginTransaction());
+            transaction = new ULTransaction(this, conn.BeginTransaction(IsolationLevel.ReadCommitted));
             return transaction;
         }
 
@@ -271,6 +271,7 @@ namespace iAnywhere.Data.UltraLite
         public const int SQLE_NOTFOUND = 100;
         public const int SQLE_ERROR = -1;
         public const int SQLE_TABLE_NOT_FOUND = -141;
+        public const int SQLE_PRIMARY_KEY_NOT_UNIQUE = -193;
         public const int SQLE_DATABASE_EXISTS = -203;
         public const int SQLE_ULTRALITE_DATABASE_NOT_FOUND = -954;
     }

@@ -1,5 +1,6 @@
 // Stand-in for the embedded store's data provider: the rows of a query. Values come in the types
-// of their declared columns; a computed integer (a count, a sum) comes as the store's 32-bit int.
+// of their declared columns; a computed integer (a count, a sum) comes as the store's 32-bit int,
+// and the value of an "if ... endif" of small numbers as a smallint.
 using System;
 using System.Data;
 using Mono.Data.Sqlite;
@@ -9,10 +10,12 @@ namespace iAnywhere.Data.UltraLite
     public sealed class ULDataReader : IDataReader
     {
         private SqliteDataReader reader;
+        private bool smallInts;
 
-        internal ULDataReader(SqliteDataReader reader)
+        internal ULDataReader(SqliteDataReader reader, bool smallInts)
         {
             this.reader = reader;
+            this.smallInts = smallInts;
         }
 
         public bool MoveNext()
@@ -40,6 +43,8 @@ namespace iAnywhere.Data.UltraLite
         public object GetValue(int i)
         {
             object value = reader.GetValue(i);
+            if (value is long && reader.GetDataTypeName(i) == "" && smallInts && (long)value <= Int16.MaxValue && (long)value >= Int16.MinValue)
+                return (short)(long)value;
             if (value is long && reader.GetDataTypeName(i) == "" && (long)value <= Int32.MaxValue && (long)value >= Int32.MinValue)
                 return (int)(long)value;
             return value;
