@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -351,6 +352,57 @@ namespace Tests
             Assert.Equal(2, mgr.GetMessageNoWait("q").GetIntProperty(MessageProperties.DELIVERY_COUNT));
             mgr.Recover();
             Assert.Null(mgr.GetMessageNoWait("q"));
+        }
+
+        [Fact]
+        public void PushNotificationFromTheListenerTriggersASync()
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("mono", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/dblsn/bin32/dblsn.exe")));
+            psi.UseShellExecute = false;
+            psi.RedirectStandardInput = true;
+            psi.RedirectStandardOutput = true;
+            Process listener = Process.Start(psi);
+            listener.StandardOutput.ReadLine();
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            try {
+                QAManager mgr = Open(AcknowledgementMode.IMPLICIT_ACKNOWLEDGEMENT, "PUSH", "connected", "POLICY", "ondemand",
+                    "ML_PROTOCOL_PARAMS", "host=localhost;port=" + ((IPEndPoint)server.LocalEndpoint).Port);
+                mgr.Start();
+                Thread.Sleep(2000);
+                mgr.PutMessage("other\\q", Text(mgr, "out"));
+                Thread.Sleep(1000);
+                Assert.Equal(1, mgr.GetQueueDepth(QueueDepthFilter.OUTGOING));
+
+                listener.StandardInput.WriteLine("[qa]store");
+                listener.StandardInput.Flush();
+                for (int i = 0; i < 100 && mgr.GetQueueDepth(QueueDepthFilter.OUTGOING) > 0; i++) {
+                    Thread.Sleep(100);
+                }
+                Assert.Equal(0, mgr.GetQueueDepth(QueueDepthFilter.OUTGOING));
+                mgr.Close();
+                Assert.Contains("Received a notification: [qa]store", File.ReadAllText(Path.Combine(dir, "store.log")));
+            }
+            finally {
+                server.Stop();
+                listener.Kill();
+            }
+        }
+
+        [Fact]
+        public void OpenFailsWhenNoListenerAnswers()
+        {
+            string root = Environment.GetEnvironmentVariable("SQLANY12");
+            Environment.SetEnvironmentVariable("SQLANY12", dir);
+            try {
+                QAManager mgr = QAManagerFactory.Instance.CreateQAManager(Props("PUSH", "connected"));
+                QAException e = Assert.ThrowsAny<QAException>(() => mgr.Open(AcknowledgementMode.IMPLICIT_ACKNOWLEDGEMENT));
+                Assert.Equal(QAException.COMMON_INIT_ERROR, e.ErrorCode);
+                Assert.Contains("Could not start the listener.", e.Message);
+            }
+            finally {
+                Environment.SetEnvironmentVariable("SQLANY12", root);
+            }
         }
     }
 }
