@@ -57,12 +57,7 @@ namespace SASetupAspNet {
         }
 
         public void ValidateOwner(string owner) {
-            SACommand cmd = conn.CreateCommand();
-            cmd.CommandText = "SELECT count(*) FROM pg_roles WHERE lower(rolname) = lower(?)";
-            SAParameter parm = cmd.CreateParameter();
-            parm.Value = owner;
-            cmd.Parameters.Add(parm);
-            if (Convert.ToInt32(cmd.ExecuteScalar()) == 0) {
+            if (Convert.ToInt32(Command("SELECT count(*) FROM pg_roles WHERE lower(rolname) = lower(?)", owner).ExecuteScalar()) == 0) {
                 throw new Exception("The database has no user " + owner + ".");
             }
         }
@@ -78,17 +73,10 @@ namespace SASetupAspNet {
         // The version of the common part and of each feature, "0" where it is not installed.
         public string[] GetInstalledFeatureVersions() {
             string[] versions = { "0", "0", "0", "0", "0", "0" };
-            SACommand cmd = conn.CreateCommand();
-            cmd.CommandText = "SELECT count(*) FROM information_schema.tables WHERE table_schema = lower(?) AND table_name = 'aspnet_schemaversions'";
-            SAParameter parm = cmd.CreateParameter();
-            parm.Value = owner;
-            cmd.Parameters.Add(parm);
-            if (Convert.ToInt32(cmd.ExecuteScalar()) == 0) {
+            if (Convert.ToInt32(Command("SELECT count(*) FROM information_schema.tables WHERE table_schema = lower(?) AND table_name = 'aspnet_schemaversions'", owner).ExecuteScalar()) == 0) {
                 return versions;
             }
-            cmd = conn.CreateCommand();
-            cmd.CommandText = "SELECT Feature, CompatibleSchemaVersion FROM " + owner + ".aspnet_SchemaVersions";
-            using (System.Data.IDataReader reader = cmd.ExecuteReader()) {
+            using (System.Data.IDataReader reader = Command("SELECT Feature, CompatibleSchemaVersion FROM " + owner + ".aspnet_SchemaVersions").ExecuteReader()) {
                 while (reader.Read()) {
                     int index = Array.IndexOf(s_featureNames, reader.GetString(0));
                     if (index >= 0) {
@@ -143,6 +131,11 @@ namespace SASetupAspNet {
 
         private void Run(string sql, params string[] values) {
             log.WriteLine(sql + ";");
+            Command(sql, values).ExecuteNonQuery();
+        }
+
+        // a command with its '?' parameters bound in order
+        private SACommand Command(string sql, params string[] values) {
             SACommand cmd = conn.CreateCommand();
             cmd.CommandText = sql;
             foreach (string value in values) {
@@ -150,7 +143,7 @@ namespace SASetupAspNet {
                 parm.Value = value;
                 cmd.Parameters.Add(parm);
             }
-            cmd.ExecuteNonQuery();
+            return cmd;
         }
     }
 }
