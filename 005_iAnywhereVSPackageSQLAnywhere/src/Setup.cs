@@ -56,9 +56,10 @@ namespace iAnywhere.VSPackage.SQLAnywhere {
             string location = parser.SALocation;
             if (parser.Install && location.Length == 0) {
                 Version ver = Assembly.GetExecutingAssembly().GetName().Version;
-                RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Sybase\SQL Anywhere\" + ver.Major + "." + ver.Minor);
+                string productKey = @"SOFTWARE\Sybase\SQL Anywhere\" + ver.Major + "." + ver.Minor;
+                RegistryKey key = Registry.CurrentUser.OpenSubKey(productKey);
                 if (key == null) {
-                    key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Sybase\SQL Anywhere\" + ver.Major + "." + ver.Minor);
+                    key = Registry.LocalMachine.OpenSubKey(productKey);
                 }
                 if (key == null) {
                     Print(Strings.GetString(Strings.Err) + " " + Strings.GetString(Strings.ErrSARegKeyNotFound));

@@ -13,17 +13,19 @@ namespace Sap.Data.SQLAnywhere
     {
         SAConnection _conn;
         List<SAParameter> _parms = new List<SAParameter>();
+        SAParameterCollection _parameters;
 
         internal SACommand( SAConnection conn )
         {
             _conn = conn;
+            _parameters = new SAParameterCollection( _parms );
         }
 
         public string CommandText { get; set; }
 
         public SATransaction Transaction { get; set; }
 
-        public SAParameterCollection Parameters { get { return new SAParameterCollection( _parms ); } }
+        public SAParameterCollection Parameters { get { return _parameters; } }
 
         public SAParameter CreateParameter()
         {

@@ -10,7 +10,6 @@ namespace Sap.Data.SQLAnywhere
     public sealed class SAConnection : MarshalByRefObject, IDisposable
     {
         internal NpgsqlConnection _conn;
-        bool _serverSide;
 
         public SAConnection( string connectionString )
         {
@@ -64,10 +63,10 @@ namespace Sap.Data.SQLAnywhere
             return new SACommand( this );
         }
 
-        // marks the connection as the one the server hands to its external environment
+        // the server marks the connection it hands to its external environment; on PostgreSQL
+        // such a connection is an ordinary one
         void IsServerSideConnection( bool serverSide )
         {
-            _serverSide = serverSide;
         }
 
         public override object InitializeLifetimeService()

@@ -43,6 +43,8 @@ namespace iAnywhere.Data.UltraLite
     {
         private ULConnection conn;
         private ULParameterCollection parameters = new ULParameterCollection();
+        private string translatedFrom;
+        private string translated;
 
         internal ULCommand(ULConnection conn)
         {
@@ -142,7 +144,13 @@ namespace iAnywhere.Data.UltraLite
 
         private SqliteCommand Build()
         {
-            SqliteCommand cmd = new SqliteCommand(SqlDialect.Translate(CommandText), conn.conn);
+            // a command is run again and again with the same text: translate it once
+            if (translatedFrom != CommandText)
+            {
+                translated = SqlDialect.Translate(CommandText);
+                translatedFrom = CommandText;
+            }
+            SqliteCommand cmd = new SqliteCommand(translated, conn.conn);
             cmd.Transaction = conn.transaction == null ? null : conn.transaction.transaction;
             foreach (IDataParameter parm in parameters)
                 cmd.Parameters.Add(new SqliteParameter { Value = parm.Value });

@@ -2,7 +2,6 @@
 // file named by the connection string's DBF (or "database file") parameter. The store keeps its
 // options and publications in two tables of its own (ul_options, ul_publications).
 using System;
-using System.Collections;
 using System.Data;
 using System.IO;
 using Mono.Data.Sqlite;
@@ -36,7 +35,6 @@ namespace iAnywhere.Data.UltraLite
     {
         internal SqliteConnection conn;
         internal ULTransaction transaction;
-        private ArrayList notificationQueues = new ArrayList();
 
         public ULConnection()
         {
@@ -130,9 +128,9 @@ namespace iAnywhere.Data.UltraLite
         {
         }
 
+        // nothing in the client reads a notification queue: creating one has nothing to keep
         public void CreateNotificationQueue(string name, string parameters)
         {
-            notificationQueues.Add(name);
         }
 
         public void StartSynchronizationDelete()

@@ -43,10 +43,13 @@ namespace iAnywhere.Data.UltraLite
         public object GetValue(int i)
         {
             object value = reader.GetValue(i);
-            if (value is long && reader.GetDataTypeName(i) == "" && smallInts && (long)value <= Int16.MaxValue && (long)value >= Int16.MinValue)
-                return (short)(long)value;
-            if (value is long && reader.GetDataTypeName(i) == "" && (long)value <= Int32.MaxValue && (long)value >= Int32.MinValue)
-                return (int)(long)value;
+            if (!(value is long) || reader.GetDataTypeName(i) != "")
+                return value;
+            long number = (long)value;
+            if (smallInts && number <= Int16.MaxValue && number >= Int16.MinValue)
+                return (short)number;
+            if (number <= Int32.MaxValue && number >= Int32.MinValue)
+                return (int)number;
             return value;
         }
 
