@@ -404,5 +404,88 @@ namespace Tests
                 Environment.SetEnvironmentVariable("SQLANY12", root);
             }
         }
+
+        // the outgoing queue empties within the time, as a sync through the port sends it
+        static bool SentWithin(QAManagerBase mgr, int seconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (mgr.GetQueueDepth(QueueDepthFilter.OUTGOING) > 0 && DateTime.Now < end) {
+                Thread.Sleep(100);
+            }
+            return mgr.GetQueueDepth(QueueDepthFilter.OUTGOING) == 0;
+        }
+
+        [Fact]
+        public void ReopenedStoreWithAcknowledgedMessagesReceivesAtOnce()
+        {
+            QAManager mgr = Open(AcknowledgementMode.EXPLICIT_ACKNOWLEDGEMENT);
+            for (int i = 0; i < 40; i++) {
+                mgr.PutMessage("q", Text(mgr, "m" + i));
+            }
+            for (int i = 0; i < 40; i++) {
+                mgr.Acknowledge(mgr.GetMessageNoWait("q"));
+            }
+            mgr.PutMessage("q", Text(mgr, "last"));
+            mgr.Close();
+
+            // the delete thread clears the acknowledged messages on its own connection meanwhile
+            mgr = Open(AcknowledgementMode.EXPLICIT_ACKNOWLEDGEMENT);
+            Stopwatch watch = Stopwatch.StartNew();
+            Assert.Equal("last", TextOf(mgr.GetMessageNoWait("q")));
+            Assert.True(watch.ElapsedMilliseconds < 5000);
+        }
+
+        [Fact]
+        public void AutomaticPolicySendsEachPutAtOnce()
+        {
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            try {
+                QAManager mgr = Open(AcknowledgementMode.IMPLICIT_ACKNOWLEDGEMENT, "POLICY", "automatic",
+                    "ML_PROTOCOL_PARAMS", "host=localhost;port=" + ((IPEndPoint)server.LocalEndpoint).Port);
+                mgr.Start();
+                mgr.PutMessage("other\\q", Text(mgr, "first"));
+                Assert.True(SentWithin(mgr, 10));
+                // the sync thread now sleeps its schedule period (60 seconds) unless a put wakes it
+                mgr.PutMessage("other\\q", Text(mgr, "second"));
+                Assert.True(SentWithin(mgr, 10));
+                mgr.Stop();
+            }
+            finally {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void TransactionalTriggerSendReceiveSyncs()
+        {
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            try {
+                QATransactionalManager mgr = QAManagerFactory.Instance.CreateQATransactionalManager(Props("POLICY", "ondemand",
+                    "ML_PROTOCOL_PARAMS", "host=localhost;port=" + ((IPEndPoint)server.LocalEndpoint).Port));
+                managers.Add(mgr);
+                mgr.Open();
+                mgr.Start();
+                mgr.PutMessage("other\\q", Text(mgr, "out"));
+                mgr.Commit();
+                Assert.Equal(1, mgr.GetQueueDepth(QueueDepthFilter.OUTGOING));
+                mgr.TriggerSendReceive();
+                Assert.True(SentWithin(mgr, 10));
+                mgr.Stop();
+            }
+            finally {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void GetMessageTimeoutWaitsNoLongerThanItsTimeout()
+        {
+            QAManager mgr = Open(AcknowledgementMode.IMPLICIT_ACKNOWLEDGEMENT);
+            Stopwatch watch = Stopwatch.StartNew();
+            Assert.Null(mgr.GetMessageTimeout("q", 1200));
+            Assert.InRange(watch.ElapsedMilliseconds, 1200, 1200 * 2);
+        }
     }
 }

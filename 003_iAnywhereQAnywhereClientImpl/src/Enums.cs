@@ -128,18 +128,20 @@ namespace iAnywhere.QAnywhere.ClientImpl
         TAB_DEFN_TYPE, GLOBAL_TEMP_TAB_DEFN_TYPE, PUB_DEFN_TYPE
     }
 
-    // a delivery's sync status as the SyncStatus column holds it (the first four), and the
-    // changes that SetSyncFlag is told of
+    // the changes that SetSyncFlag is told of, numbered as its callers pass them (TriggerSendReceive
+    // 1, a receive or acknowledgement 2, a push notification 4, the end of a sub-transaction that
+    // held a sync back 2048), and a delivery's sync status as the SyncStatus column holds it (NONE
+    // untransmitted, PULL_PENDING transmitting, ACKNOWLEDGED a message to this store)
     internal enum SynchronizationStatusCodes
     {
         NONE = 0,
-        SYNCHRONIZED = 1,
-        ACKNOWLEDGED = 2,
+        SEND_RECV_TRIGGERED = 1,
+        ACK_PENDING = 2,
         PULL_PENDING = 3,
-        REPOS_CHG,
-        SEND_RECV_TRIGGERED,
-        PUSH_PENDING,
-        ACK_PENDING
+        PUSH_PENDING = 4,
+        SYNCHRONIZED = 8,
+        ACKNOWLEDGED = 16,
+        REPOS_CHG = 2048
     }
 
     // why the listener asks for a sync

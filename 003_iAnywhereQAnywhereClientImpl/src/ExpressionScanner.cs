@@ -102,7 +102,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
         {
           if (_index >= _in.Length)
           {
-            return new Token(TokenTypeEnum.UNTERMINATED_STR, _in + start);
+            return new Token(TokenTypeEnum.UNTERMINATED_STR, _in.Substring(start));
           }
           ch = _in[_index++];
           tmpsb.Append(ch);

@@ -356,7 +356,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
                 {
                     return msg;
                 }
-                WaitOn(5000);
+                WaitOn((int)Math.Min(remaining, 5000));
             }
             // This is to get around the timeout issue in case the DateTime.Now
             // has been set to a time later than the time the timeout calculation started

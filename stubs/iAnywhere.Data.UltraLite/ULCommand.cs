@@ -151,7 +151,7 @@ namespace iAnywhere.Data.UltraLite
                 translatedFrom = CommandText;
             }
             SqliteCommand cmd = new SqliteCommand(translated, conn.conn);
-            cmd.Transaction = conn.transaction == null ? null : conn.transaction.transaction;
+            cmd.Transaction = ULTransaction.Begun(conn, translated);
             foreach (IDataParameter parm in parameters)
                 cmd.Parameters.Add(new SqliteParameter { Value = parm.Value });
             return cmd;

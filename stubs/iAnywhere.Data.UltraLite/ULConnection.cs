@@ -77,7 +77,8 @@ namespace iAnywhere.Data.UltraLite
             if (!File.Exists(file))
                 throw new ULException("Database not found: " + file, ULSQLCode.SQLE_ULTRALITE_DATABASE_NOT_FOUND);
             SqlDialect.RegisterFunctions();
-            conn = new SqliteConnection("Data Source=" + file);
+            // Mono's provider sets the journal mode back to its default on each open unless told
+            conn = new SqliteConnection("Data Source=" + file + ";Journal Mode=Wal");
             conn.Open();
         }
 
@@ -99,7 +100,7 @@ namespace iAnywhere.Data.UltraLite
 
         public ULTransaction BeginTransaction()
         {
-            transaction = new ULTransaction(this, conn.BeginTransaction(IsolationLevel.ReadCommitted));
+            transaction = new ULTransaction(this);
             return transaction;
         }
 
@@ -148,30 +149,45 @@ namespace iAnywhere.Data.UltraLite
         }
     }
 
+    // The SQLite transaction begins at the transaction's first write, which takes the write lock
+    // there; reads before it see what is committed (as the store's read_committed isolation does),
+    // so no transaction holds a snapshot that the other connection has changed since it was taken.
     public sealed class ULTransaction : IDbTransaction
     {
         private ULConnection conn;
-        internal SqliteTransaction transaction;
+        private SqliteTransaction transaction;
 
-        internal ULTransaction(ULConnection conn, SqliteTransaction transaction)
+        internal ULTransaction(ULConnection conn)
         {
             this.conn = conn;
-            this.transaction = transaction;
+        }
+
+        // the SQLite transaction a statement runs in, begun if the statement writes
+        internal static SqliteTransaction Begun(ULConnection conn, string sql)
+        {
+            ULTransaction trans = conn.transaction;
+            if (trans == null)
+                return null;
+            if (trans.transaction == null && !sql.TrimStart().StartsWith("select", StringComparison.OrdinalIgnoreCase))
+                trans.transaction = conn.conn.BeginTransaction(IsolationLevel.Serializable);
+            return trans.transaction;
         }
 
         public IDbConnection Connection { get { return conn; } }
 
-        public IsolationLevel IsolationLevel { get { return transaction.IsolationLevel; } }
+        public IsolationLevel IsolationLevel { get { return IsolationLevel.Serializable; } }
 
         public void Commit()
         {
-            transaction.Commit();
+            if (transaction != null)
+                transaction.Commit();
             conn.transaction = null;
         }
 
         public void Rollback()
         {
-            transaction.Rollback();
+            if (transaction != null)
+                transaction.Rollback();
             conn.transaction = null;
         }
 
@@ -217,7 +233,7 @@ namespace iAnywhere.Data.UltraLite
         {
             using (SqliteCommand cmd = new SqliteCommand(sql, conn.conn))
             {
-                cmd.Transaction = conn.transaction == null ? null : conn.transaction.transaction;
+                cmd.Transaction = ULTransaction.Begun(conn, sql);
                 foreach (object value in values)
                     cmd.Parameters.Add(new SqliteParameter { Value = value });
                 object result = cmd.ExecuteScalar();
