@@ -13,10 +13,11 @@ namespace Tests
             Timer timer = new Timer();
             timer.Interval = 100;
             timer.Tick += delegate {
+                // a message box (Mono's form with the msgbox_text field), whichever form owns it
                 foreach (Form form in Application.OpenForms) {
-                    if (form != owner && form.Owner == null && form.Visible) {
-                        FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                        shown = form.Text + ": " + (text != null ? text.GetValue(form) : "");
+                    FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                    if (text != null && form.Visible) {
+                        shown = form.Text + ": " + text.GetValue(form);
                         form.Close();
                         break;
                     }

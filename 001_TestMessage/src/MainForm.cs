@@ -125,6 +125,12 @@ namespace TestMessage
 // _sendButton_Click
 		private void _sendButton_Click(object sender, System.EventArgs e)
 		{
+			// no store is open after a failed open
+			if (_manager == null)
+			{
+				MessageList.showError("OpenFailed");
+				return;
+			}
 			try
 			{
 				QATextMessage msg = _manager.CreateTextMessage();

@@ -76,7 +76,6 @@ namespace TestMessage
 			// 
 			// _OKButton
 			// 
-			this._OKButton.DialogResult = System.Windows.Forms.DialogResult.OK;
 			resources.ApplyResources(this._OKButton, "_OKButton");
 			this._OKButton.Name = "_OKButton";
 			this._OKButton.Click += new System.EventHandler(this._OKButton_Click);
@@ -211,12 +210,10 @@ namespace TestMessage
 				_options.SAConnectionString = _saConnectionString.Text;
 				_options.ULConnectionString = _ulConnectionString.Text;
 				_options.ReceiveQueueName = _receiveQueueName.Text;
-				Close();
+				DialogResult = DialogResult.OK;
 			}
 			else
 			{
-				// Clears the OK button's preset DialogResult, which would otherwise close the
-				// modal dialog despite failed validation.
 				DialogResult = DialogResult.None;
 			}
 		}
