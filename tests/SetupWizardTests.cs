@@ -126,12 +126,12 @@ namespace Tests
         }
 
         [Fact]
-        public void FailingRunClearsLogAndModifications()
+        public void FailingRunShowsTheErrorAndClearsLogAndModifications()
         {
             Sql("CREATE SCHEMA dba; CREATE TABLE dba.aspnet_SchemaVersions (Feature text, CompatibleSchemaVersion text CHECK (false))");
             Connect(ConnectionString);
             Check("chkAddMem", true);
-            FormRun.Click(sheet, "btnNext");
+            Assert.Matches("^Error: .*violates check constraint", FormRun.Click(sheet, "btnNext"));
             Assert.True(OnPage("chkAddMem"));
             Assert.Equal("", sheet.Log);
 

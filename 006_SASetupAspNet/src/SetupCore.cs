@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Windows.Forms;
 using Sap.Data.SQLAnywhere;
 
 namespace SASetupAspNet {
@@ -96,7 +97,7 @@ namespace SASetupAspNet {
             modifications.Clear();
         }
 
-        // Runs the registered additions and removals; false when a statement failed.
+        // Runs the registered additions and removals; false when a statement failed, whose error it shows.
         public bool RunAspNetSetup() {
             try {
                 foreach (KeyValuePair<Feature, char> modification in modifications) {
@@ -123,6 +124,8 @@ namespace SASetupAspNet {
             }
             catch (SAException exc) {
                 log.WriteLine(exc.Message);
+                // the page clears the log after a failed run: the user is told why here
+                MessageBox.Show(exc.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
             modifications.Clear();
