@@ -39,6 +39,20 @@ namespace Tests
         }
 
         [Fact]
+        public void BytesCrossAsHexadecimal()
+        {
+            string output = Run(Assembly + "Reverse(byte[])byte[]|0x010203", Assembly + "Reverse(byte[])byte[]|0aff");
+            Assert.Contains("return: 0x030201\n", output);
+            Assert.Contains("return: 0xFF0A\n", output);
+        }
+
+        [Fact]
+        public void DateTimeKeepsItsFractionAndForm()
+        {
+            Assert.Contains("return: 2024-02-29 10:30:00.123\n", Run(Assembly + "AddDays(datetime, int)datetime|2024-02-28 10:30:00.123|1"));
+        }
+
+        [Fact]
         public void SqlThroughTheServerSideConnection()
         {
             string output = Run(Assembly + "CountNotes(string)int|a", Assembly + "CountNotes(string)int|b");

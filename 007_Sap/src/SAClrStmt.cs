@@ -157,7 +157,7 @@ namespace Sap
             return 0;
         }
 
-        // sets the descriptor from the string form of a value of its type
+        // sets the descriptor from the string form of a value of its type (bytes as hexadecimal)
         public int SetString( Int32 pos, String val, out String sqlstate )
         {
             sqlstate = "";
@@ -167,6 +167,8 @@ namespace Sap
                     _desc[pos].Value = DBNull.Value;
                 else if( _desc[pos].Type == SADbType.UniqueIdentifier )
                     _desc[pos].Value = new Guid( val );
+                else if( _desc[pos].Type == SADbType.LongBinary )
+                    _desc[pos].Value = FromHex( val );
                 else
                     _desc[pos].Value = Convert.ChangeType( val, GetClrType( _desc[pos].Type ), CultureInfo.InvariantCulture );
             }
@@ -182,8 +184,26 @@ namespace Sap
         {
             sqlstate = "";
             object value = _desc[pos].Value;
-            val = ( value == null || value == DBNull.Value ) ? null : Convert.ToString( value, CultureInfo.InvariantCulture );
+            if( value is byte[] )
+                val = "0x" + BitConverter.ToString( (byte[])value ).Replace( "-", "" );
+            else if( value is DateTime )
+                val = ( (DateTime)value ).ToString( "yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture );
+            else
+                val = ( value == null || value == DBNull.Value ) ? null : Convert.ToString( value, CultureInfo.InvariantCulture );
             return 0;
+        }
+
+        // bytes from their hexadecimal text, with or without 0x
+        private static byte[] FromHex( String hex )
+        {
+            if( hex.StartsWith( "0x", StringComparison.OrdinalIgnoreCase ) )
+                hex = hex.Substring( 2 );
+            if( hex.Length % 2 != 0 )
+                throw new FormatException( hex );
+            byte[] bytes = new byte[hex.Length / 2];
+            for( int i = 0; i < bytes.Length; ++i )
+                bytes[i] = Convert.ToByte( hex.Substring( 2 * i, 2 ), 16 );
+            return bytes;
         }
 
         private static Type GetClrType( SADbType type )

@@ -48,6 +48,17 @@ namespace UserMethods
             Console.WriteLine("hello " + name);
         }
 
+        public static byte[] Reverse(byte[] bytes)
+        {
+            Array.Reverse(bytes);
+            return bytes;
+        }
+
+        public static DateTime AddDays(DateTime date, int days)
+        {
+            return date.AddDays(days);
+        }
+
         public static int Fail()
         {
             throw new InvalidOperationException("the user method failed");
