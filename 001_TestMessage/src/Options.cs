@@ -212,10 +212,6 @@ namespace TestMessage
 				_options.ReceiveQueueName = _receiveQueueName.Text;
 				DialogResult = DialogResult.OK;
 			}
-			else
-			{
-				DialogResult = DialogResult.None;
-			}
 		}
 
 // setOptions
