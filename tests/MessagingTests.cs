@@ -17,12 +17,36 @@ namespace Tests
         string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
         string id = "s" + Guid.NewGuid().ToString("N").Substring(0, 8);
         ArrayList managers = new ArrayList();
+        ArrayList servers = new ArrayList();
 
         public void Dispose()
         {
             foreach (QAManagerBase mgr in managers) {
                 try { mgr.Close(); } catch (QAException) { }
             }
+            foreach (TcpListener server in servers) {
+                server.Stop();
+            }
+        }
+
+        // the sync server can't be had: a listening port here stands for it being reachable;
+        // the ML_PROTOCOL_PARAMS that point at it
+        string SyncServer()
+        {
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            servers.Add(server);
+            return "host=localhost;port=" + ((IPEndPoint)server.LocalEndpoint).Port;
+        }
+
+        // the outgoing queue empties within the time, as a sync through the port sends it
+        static bool SentWithin(QAManagerBase mgr, int seconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (mgr.GetQueueDepth(QueueDepthFilter.OUTGOING) > 0 && DateTime.Now < end) {
+                Thread.Sleep(100);
+            }
+            return mgr.GetQueueDepth(QueueDepthFilter.OUTGOING) == 0;
         }
 
         Hashtable Props(params string[] more)
@@ -303,25 +327,14 @@ namespace Tests
         [Fact]
         public void SyncTransmitsMessagesForOtherStores()
         {
-            // the sync server can't be had: a listening port here stands for it being reachable
-            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
-            server.Start();
-            try {
-                QAManager mgr = Open(AcknowledgementMode.IMPLICIT_ACKNOWLEDGEMENT, "POLICY", "ondemand",
-                    "ML_PROTOCOL_PARAMS", "host=localhost;port=" + ((IPEndPoint)server.LocalEndpoint).Port);
-                mgr.Start();
-                mgr.PutMessage("other\\q", Text(mgr, "out"));
-                Assert.Equal(1, mgr.GetQueueDepth(QueueDepthFilter.OUTGOING));
-                mgr.TriggerSendReceive();
-                for (int i = 0; i < 100 && mgr.GetQueueDepth(QueueDepthFilter.OUTGOING) > 0; i++) {
-                    Thread.Sleep(100);
-                }
-                Assert.Equal(0, mgr.GetQueueDepth(QueueDepthFilter.OUTGOING));
-                mgr.Stop();
-            }
-            finally {
-                server.Stop();
-            }
+            QAManager mgr = Open(AcknowledgementMode.IMPLICIT_ACKNOWLEDGEMENT, "POLICY", "ondemand",
+                "ML_PROTOCOL_PARAMS", SyncServer());
+            mgr.Start();
+            mgr.PutMessage("other\\q", Text(mgr, "out"));
+            Assert.Equal(1, mgr.GetQueueDepth(QueueDepthFilter.OUTGOING));
+            mgr.TriggerSendReceive();
+            Assert.True(SentWithin(mgr, 10));
+            mgr.Stop();
         }
 
         [Fact]
@@ -363,11 +376,9 @@ namespace Tests
             psi.RedirectStandardOutput = true;
             Process listener = Process.Start(psi);
             listener.StandardOutput.ReadLine();
-            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
-            server.Start();
             try {
                 QAManager mgr = Open(AcknowledgementMode.IMPLICIT_ACKNOWLEDGEMENT, "PUSH", "connected", "POLICY", "ondemand",
-                    "ML_PROTOCOL_PARAMS", "host=localhost;port=" + ((IPEndPoint)server.LocalEndpoint).Port);
+                    "ML_PROTOCOL_PARAMS", SyncServer());
                 mgr.Start();
                 Thread.Sleep(2000);
                 mgr.PutMessage("other\\q", Text(mgr, "out"));
@@ -376,15 +387,11 @@ namespace Tests
 
                 listener.StandardInput.WriteLine("[qa]store");
                 listener.StandardInput.Flush();
-                for (int i = 0; i < 100 && mgr.GetQueueDepth(QueueDepthFilter.OUTGOING) > 0; i++) {
-                    Thread.Sleep(100);
-                }
-                Assert.Equal(0, mgr.GetQueueDepth(QueueDepthFilter.OUTGOING));
+                Assert.True(SentWithin(mgr, 10));
                 mgr.Close();
                 Assert.Contains("Received a notification: [qa]store", File.ReadAllText(Path.Combine(dir, "store.log")));
             }
             finally {
-                server.Stop();
                 listener.Kill();
             }
         }
@@ -403,16 +410,6 @@ namespace Tests
             finally {
                 Environment.SetEnvironmentVariable("SQLANY12", root);
             }
-        }
-
-        // the outgoing queue empties within the time, as a sync through the port sends it
-        static bool SentWithin(QAManagerBase mgr, int seconds)
-        {
-            DateTime end = DateTime.Now.AddSeconds(seconds);
-            while (mgr.GetQueueDepth(QueueDepthFilter.OUTGOING) > 0 && DateTime.Now < end) {
-                Thread.Sleep(100);
-            }
-            return mgr.GetQueueDepth(QueueDepthFilter.OUTGOING) == 0;
         }
 
         [Fact]
@@ -438,45 +435,31 @@ namespace Tests
         [Fact]
         public void AutomaticPolicySendsEachPutAtOnce()
         {
-            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
-            server.Start();
-            try {
-                QAManager mgr = Open(AcknowledgementMode.IMPLICIT_ACKNOWLEDGEMENT, "POLICY", "automatic",
-                    "ML_PROTOCOL_PARAMS", "host=localhost;port=" + ((IPEndPoint)server.LocalEndpoint).Port);
-                mgr.Start();
-                mgr.PutMessage("other\\q", Text(mgr, "first"));
-                Assert.True(SentWithin(mgr, 10));
-                // the sync thread now sleeps its schedule period (60 seconds) unless a put wakes it
-                mgr.PutMessage("other\\q", Text(mgr, "second"));
-                Assert.True(SentWithin(mgr, 10));
-                mgr.Stop();
-            }
-            finally {
-                server.Stop();
-            }
+            QAManager mgr = Open(AcknowledgementMode.IMPLICIT_ACKNOWLEDGEMENT, "POLICY", "automatic",
+                "ML_PROTOCOL_PARAMS", SyncServer());
+            mgr.Start();
+            mgr.PutMessage("other\\q", Text(mgr, "first"));
+            Assert.True(SentWithin(mgr, 10));
+            // the sync thread now sleeps its schedule period (60 seconds) unless a put wakes it
+            mgr.PutMessage("other\\q", Text(mgr, "second"));
+            Assert.True(SentWithin(mgr, 10));
+            mgr.Stop();
         }
 
         [Fact]
         public void TransactionalTriggerSendReceiveSyncs()
         {
-            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
-            server.Start();
-            try {
-                QATransactionalManager mgr = QAManagerFactory.Instance.CreateQATransactionalManager(Props("POLICY", "ondemand",
-                    "ML_PROTOCOL_PARAMS", "host=localhost;port=" + ((IPEndPoint)server.LocalEndpoint).Port));
-                managers.Add(mgr);
-                mgr.Open();
-                mgr.Start();
-                mgr.PutMessage("other\\q", Text(mgr, "out"));
-                mgr.Commit();
-                Assert.Equal(1, mgr.GetQueueDepth(QueueDepthFilter.OUTGOING));
-                mgr.TriggerSendReceive();
-                Assert.True(SentWithin(mgr, 10));
-                mgr.Stop();
-            }
-            finally {
-                server.Stop();
-            }
+            QATransactionalManager mgr = QAManagerFactory.Instance.CreateQATransactionalManager(Props("POLICY", "ondemand",
+                "ML_PROTOCOL_PARAMS", SyncServer()));
+            managers.Add(mgr);
+            mgr.Open();
+            mgr.Start();
+            mgr.PutMessage("other\\q", Text(mgr, "out"));
+            mgr.Commit();
+            Assert.Equal(1, mgr.GetQueueDepth(QueueDepthFilter.OUTGOING));
+            mgr.TriggerSendReceive();
+            Assert.True(SentWithin(mgr, 10));
+            mgr.Stop();
         }
 
         [Fact]
