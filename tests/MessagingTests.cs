@@ -134,6 +134,18 @@ namespace Tests
         }
 
         [Fact]
+        public void StoreIdInUseRefusesEverySecondOpen()
+        {
+            Open(AcknowledgementMode.IMPLICIT_ACKNOWLEDGEMENT);
+            for (int i = 0; i < 2; i++) {
+                QAManager second = QAManagerFactory.Instance.CreateQAManager(Props());
+                managers.Add(second);
+                QAException e = Assert.ThrowsAny<QAException>(() => second.Open(AcknowledgementMode.IMPLICIT_ACKNOWLEDGEMENT));
+                Assert.Equal(QAException.COMMON_INIT_ERROR, e.ErrorCode);
+            }
+        }
+
+        [Fact]
         public void SendAndReceiveBodiesAndProperties()
         {
             QAManager mgr = Open(AcknowledgementMode.IMPLICIT_ACKNOWLEDGEMENT);
@@ -171,6 +183,25 @@ namespace Tests
             Assert.Equal(42, gotBin.ReadInt());
             Assert.Equal("bytes", gotBin.ReadString());
             Assert.Null(mgr.GetMessageTimeout("q", 100));
+        }
+
+        [Fact]
+        public void BytePropertiesAndLongStrings()
+        {
+            QAManager mgr = Open(AcknowledgementMode.IMPLICIT_ACKNOWLEDGEMENT);
+            QATextMessage text = Text(mgr, "bytes");
+            text.SetByteProperty("u", 200);
+            text.SetProperty("g", (byte)201);
+            Assert.Equal(-56, (sbyte)text.GetProperty("u"));
+            Assert.Equal(-55, text.GetIntProperty("g"));
+            mgr.PutMessage("q", text);
+            QAMessage got = mgr.GetMessageNoWait("q");
+            Assert.Equal(200, got.GetByteProperty("u"));
+            Assert.Equal(201, got.GetByteProperty("g"));
+
+            // the body's strings carry a 16-bit length
+            QABinaryMessage bin = mgr.CreateBinaryMessage();
+            Assert.Throws<ArgumentOutOfRangeException>(() => bin.WriteString(new string('x', 70000)));
         }
 
         [Fact]
@@ -322,6 +353,15 @@ namespace Tests
             Assert.Equal("committed", TextOf(mgr.GetMessageNoWait("q")));
             mgr.Commit();
             Assert.Null(mgr.GetMessageNoWait("q"));
+
+            // a rollback counts the rolled back delivery once, however many follow
+            mgr.PutMessage("q", Text(mgr, "again"));
+            mgr.Commit();
+            mgr.GetMessageNoWait("q");
+            mgr.Rollback();
+            mgr.Rollback();
+            mgr.Rollback();
+            Assert.Equal(2, mgr.GetMessageNoWait("q").GetIntProperty(MessageProperties.DELIVERY_COUNT));
         }
 
         [Fact]
@@ -352,6 +392,23 @@ namespace Tests
             byte[] bytes = new byte[got.BodyLength];
             got.ReadBinary(bytes);
             Assert.Equal(big, Encoding.ASCII.GetString(bytes));
+        }
+
+        [Fact]
+        public void LargeTextReadsInPieces()
+        {
+            QAManager mgr = Open(AcknowledgementMode.EXPLICIT_ACKNOWLEDGEMENT, "MAX_IN_MEMORY_MESSAGE_SIZE", "10");
+            string text = "a" + new string('\u00e9', 40);
+            mgr.PutMessage("q", Text(mgr, text));
+            QATextMessage got = (QATextMessage)mgr.GetMessageNoWait("q");
+            Assert.Null(got.Text);
+            StringBuilder all = new StringBuilder();
+            StringBuilder piece = new StringBuilder(3, 3);
+            while (got.ReadText(piece) > 0) {
+                all.Append(piece.ToString());
+                piece.Length = 0;
+            }
+            Assert.Equal(text, all.ToString());
         }
 
         [Fact]

@@ -512,6 +512,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
                 using (IDbCommand cmd = conn.CreateCommand())
                 {
                     cmd.CommandText = sql;
+                    cmd.Transaction = transaction.GetTransaction();
                     BindParameters(cmd, paramz, 0);
 
                     if (isQuery)
@@ -628,6 +629,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
                 using (IDbCommand cmd = conn.CreateCommand())
                 {
                     cmd.CommandText = buf.ToString();
+                    cmd.Transaction = transaction.GetTransaction();
 
                     for (int i = 0; exprParamz != null && i < exprParamz.Length; i++)
                     {
@@ -700,13 +702,15 @@ namespace iAnywhere.QAnywhere.ClientImpl
                     BindParameters(cmd, paramz, 0);
                     condition = cmd.CommandText;
                 }
+
+                ((BeanRepositoryFactoryDB)factory).dataSource.ReturnConnection(conn);
             }
             catch (Exception e)
             {
                 errHandler.Handle(e);
             }
 
-            return new FilterByCondition(condition, 0, null);
+            return new FilterByCondition(condition, paramz == null ? 0 : paramz.Length, null);
         }
         
         public void Upsert(Object obj, BeanRepositoryTransaction transaction)
@@ -1118,7 +1122,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
                     {
                         Object val = reader.GetValue(0);
 
-                        if (val == null)
+                        if (val == null || val == DBNull.Value)
                         {
                             continue;
                         }

@@ -48,7 +48,8 @@ namespace iAnywhere.QAnywhere.ClientImpl
 				line = line.Trim();
 				if( line.Length == 0) {
 					eventActive = false;
-					continue;
+					if( buf.Length == 0 )
+						continue;
 				}else if( eventActive ) {
 					if( line[line.Length-1] == '\\' ) {
 						buf.Append( line.Substring( 0, line.Length-1 ) );

@@ -95,8 +95,9 @@ namespace iAnywhere.QAnywhere.ClientImpl
                         {
                             ((RepositoryManager)parent).Acknowledge(msg);
                         }
-                        catch (QAException)
+                        catch (QAException e)
                         {
+                            parent.LogError(ResMan.GetString(ResID.THREAD_ERROR), e.Message, ErrorCodes.GET_MSG);
                         }
                     }
                 }

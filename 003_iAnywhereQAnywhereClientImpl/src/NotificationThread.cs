@@ -21,18 +21,23 @@ namespace iAnywhere.QAnywhere.ClientImpl
 
         public override void ExecuteAction()
         {
-            if (null == listenerSocket)
+            TcpListener listener = listenerSocket;
+            if (null == listener)
                 return;
 
             byte[] msg = Encoding.UTF8.GetBytes("ack");
             Socket sock;
             try
             {
-                sock = listenerSocket.AcceptSocket();
+                sock = listener.AcceptSocket();
             }
             catch (SocketException e)
             {
                 parent.LogError(ResMan.GetString(ResID.THREAD_ERROR), e.Message, ErrorCodes.GET_MSG);
+                return;
+            }
+            catch (InvalidOperationException)
+            {
                 return;
             }
             lock (this)

@@ -145,7 +145,15 @@ namespace iAnywhere.QAnywhere.ClientImpl
                     ULDatabaseManager.CreateDatabase(connStr, "");
                     conn.Open();
                 }
-                ULSyncAgent.InitializeStore(conn, reposMgr.AgentParameters.StoreId);
+                try
+                {
+                    ULSyncAgent.InitializeStore(conn, reposMgr.AgentParameters.StoreId);
+                }
+                catch (Exception)
+                {
+                    conn.Close();
+                    throw;
+                }
                 DbExceptionHandler exceptionHandler = new DbExceptionHandler();
                 return new BeanRepositoryFactoryDB(conn, exceptionHandler);
             }
@@ -158,17 +166,28 @@ namespace iAnywhere.QAnywhere.ClientImpl
         // labour of love to enable predicate searching notification.
         private void initULConnection() 
         {
+            BeanRepositoryTransaction t = null;
             try 
             {
-                BeanRepositoryTransaction t = StartTransaction();
+                t = StartTransaction();
                 ULConnection conn = (ULConnection)t.GetConnection();
                 conn.CreateNotificationQueue("clientq","");
                 conn.Schema.SetDatabaseOption("isolation_level", "read_committed");
                 t.Commit();
+                t = null;
             } 
             catch (ULException e) 
             {
                 throw new BeanRepositoryException(e.Message, (int)e.NativeError);
+            }
+            finally
+            {
+                if (t != null)
+                {
+                    try { t.Rollback(); }
+                    catch (BeanRepositoryException) {}
+                    catch (ArgumentException) {}
+                }
             }
         }
         

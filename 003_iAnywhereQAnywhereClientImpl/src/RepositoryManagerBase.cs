@@ -36,6 +36,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
 
         protected bool syncOnEndTrans = false;
         private static Hashtable storeIdsInUse;
+        private static object storeIdsLock = new object();
 
         private Hashtable msgListeners = new Hashtable();
 
@@ -80,8 +81,10 @@ namespace iAnywhere.QAnywhere.ClientImpl
 
         internal RepositoryManagerBase()
         {
+            lock (storeIdsLock) {
             if (storeIdsInUse == null) {
                 storeIdsInUse = new Hashtable();
+            }
             }
 
             syncOnEndTrans = false;
@@ -235,7 +238,11 @@ namespace iAnywhere.QAnywhere.ClientImpl
 
                 reposFactory.Close();
 
-                storeIdsInUse.Remove(agentId);
+                lock (storeIdsLock) {
+                if (storeIdsInUse[agentId] == this) {
+                    storeIdsInUse.Remove(agentId);
+                }
+                }
 
                 // Print message that the store has been closed
                 LogInfo(ResMan.GetString(ResID.SHRD_I0012), 3);
@@ -1358,7 +1365,12 @@ namespace iAnywhere.QAnywhere.ClientImpl
                 syncStatRepos = reposFactory.CreateSyncStatRepository();
             }
             catch (BeanRepositoryException ex) {
+                reposFactory.Close();
                 ThrowError(ResMan.GetString(ResID.SHRD_E7004), ex.Message, ErrorCodes.MSGSTORE_CONN, ex.ErrorCode);
+            }
+            catch (QAException) {
+                reposFactory.Close();
+                throw;
             }
 
             isOpen = true;
@@ -2441,10 +2453,11 @@ namespace iAnywhere.QAnywhere.ClientImpl
         private bool SendUDPCommand(string msg, int numTries)
         {
             bool ackReceived = false;
+            Socket socket = null;
             try {
                 agentParams.AckReceived = false;
 
-                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
                 IPEndPoint remoteEP =
                     new IPEndPoint(IPAddress.Parse("127.0.0.1"), agentParams.ListenerSendPort);
@@ -2466,6 +2479,9 @@ namespace iAnywhere.QAnywhere.ClientImpl
                 ackReceived = agentParams.AckReceived;
             }
             catch (SocketException ex) {
+                if (socket != null) {
+                    socket.Close();
+                }
                 ThrowError(ResMan.GetString(ResID.SHRD_E1002), ex.Message, ErrorCodes.INIT, ex.ErrorCode);
                 return false;
             }                        
@@ -2614,10 +2630,12 @@ namespace iAnywhere.QAnywhere.ClientImpl
             }
             // Check to see whether the store id is in use by
             // others within the same process.
+            lock (storeIdsLock) {
             if (storeIdsInUse.ContainsKey(agentId)) {
                 ThrowError(ResMan.GetString(ResID.SHRD_E1006), ErrorCodes.INIT);
             }
-            storeIdsInUse.Add(agentId, null);
+            storeIdsInUse.Add(agentId, this);
+            }
 
             InternalSetStringStoreProperty("ias_MaxUploadSize",
                                            agentParams.IncUpload.ToString(), 0);

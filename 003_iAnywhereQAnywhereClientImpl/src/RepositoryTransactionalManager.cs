@@ -153,6 +153,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
 					{ 
 						trans.Rollback();
 						ResetMsgDeliveryCounts();
+						uncommitted.Clear();
 					}
 					syncOnCommit = 0;
 					trans = reposFactory.StartTransaction();
@@ -260,7 +261,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
 				transaction.Commit();
 				success = true;
 			} finally {
-				if(!success) {
+				if(!success && transaction != null) {
 					transaction.Rollback();
 				}
 			}

@@ -161,6 +161,9 @@ namespace iAnywhere.QAnywhere.ClientImpl
 					writer.Write((byte)'T');
 					string str = (string)obj;
 					bytes = str == null?null: System.Text.Encoding.UTF8.GetBytes(str);
+					// Longer strings do not fit the two-byte length and fail with IOException.
+					if(bytes.Length > ushort.MaxValue)
+						throw new IOException();
 					len = (ushort)bytes.Length;
 					writer.Write((byte)(len >> 8)); writer.Write((byte)(len & 0xFF));
 					writer.Write(bytes);

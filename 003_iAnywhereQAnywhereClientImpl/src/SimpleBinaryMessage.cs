@@ -276,6 +276,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
             }
             //16 bit unsigned to support strings of up to 64k
             byte[] b = System.Text.Encoding.UTF8.GetBytes(val);
+            if (b.Length > ushort.MaxValue) throw new ArgumentOutOfRangeException();
             writer.Write((ushort)b.Length);
             writer.Write(b);            
         }

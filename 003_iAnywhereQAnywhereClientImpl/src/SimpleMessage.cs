@@ -403,11 +403,12 @@ namespace iAnywhere.QAnywhere.ClientImpl
         /// </exception>
         public byte GetByteProperty(string propName)
         {
-            // Same rules as GetSbyteProperty, except that strings are parsed as an unsigned byte.
+            // Same rules as GetSbyteProperty, except that strings are parsed as an unsigned byte
+            // and a stored signed byte is reinterpreted, so -56 gives 200.
             switch (GetPropertyType(propName))
             {
                 case PropertyType.BYTE:
-                    return (byte)props[propName];
+                    return unchecked((byte)(sbyte)props[propName]);
 
                 case PropertyType.STRING:
                     try
@@ -741,8 +742,9 @@ namespace iAnywhere.QAnywhere.ClientImpl
         /// </param>
 		public void  SetByteProperty(string propName, byte val)
 		{
+			// Stored as a signed byte, as SetProperty stores a byte, so 200 is held as -56.
 			ValidatePropertyName(propName, ErrorCodes.SET_PROP);
-			props[propName] = val;
+			props[propName] = unchecked((sbyte)val);
 		}
 
         /// <summary> Sets a <CODE>short</CODE> property value with the given name,

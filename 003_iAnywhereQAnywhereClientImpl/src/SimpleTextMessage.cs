@@ -177,6 +177,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
                     sb.Append(c);
                 }
                 readIndex = readIndexBackup + encoder.GetByteCount(sb.ToString().ToCharArray(), 0, sb.Length, true);
+                decoder.Reset();
                 buf.Append(sb.ToString());
             }
 

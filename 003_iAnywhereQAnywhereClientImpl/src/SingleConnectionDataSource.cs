@@ -27,11 +27,11 @@ namespace iAnywhere.QAnywhere.ClientImpl
         {
             lock (this)
             {
+                while (inUse && !closed)
+                    Monitor.Wait(this);
+
                 if (closed)
                     throw new ArgumentException("Connection closed");
-
-                while (inUse)
-                    Monitor.Wait(this);
 
                 inUse = true;
             }
@@ -58,8 +58,12 @@ namespace iAnywhere.QAnywhere.ClientImpl
 
         public void Close()
         {
-            closed = true;
-            conn.Close();
+            lock (this)
+            {
+                closed = true;
+                conn.Close();
+                Monitor.PulseAll(this);
+            }
         }
     }
 }

@@ -63,6 +63,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
             }
             catch (Exception)
             {
+                client.Close();
             }
             agentParams.ServerReachable = false;
             return false;

@@ -42,15 +42,15 @@ namespace iAnywhere.QAnywhere.ClientImpl
 
         public String PollLightWeightNotifier(String mlAddress)
         {
-           if (reposFactory == null)
-           {
-               return null;
-           }
-
            Object ret = null;
 
            lock (syncLock)
            {
+               if (reposFactory == null)
+               {
+                   return null;
+               }
+
                BeanRepositoryTransaction trans = null;
                try {
                     try {
@@ -211,7 +211,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
         {
             lock (syncLock)
             {
-                if (!open)
+                if (!open && reposFactory == null)
                     return;
                 open = false;
                 if (reposFactory != null)
