@@ -25,6 +25,12 @@ namespace Tests
         }
 
         [Fact]
+        public void LoadedAssemblyFileIsNotKeptOpen()
+        {
+            Assert.Contains("return: True", Run(Assembly + "CanOpenAlone(string)bool|UserMethods.dll"));
+        }
+
+        [Fact]
         public void OutAndRefArguments()
         {
             string output = Run(Assembly + "Swap(ref int, out string)|21");

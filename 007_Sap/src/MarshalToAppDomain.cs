@@ -8,6 +8,7 @@ namespace Sap
     public class MarshalToAppDomain : MarshalByRefObject
     {
         string previous_className = null;
+        string previous_str = null;
         Type previous_type = null;
         bool did_SetupServerSideConnection = false;
         public void Load(byte[] clsarray)
@@ -18,12 +19,13 @@ namespace Sap
                                        String methodName, ref Object[] args )
         {
             Type type = null;
-            if (previous_className == null || !previous_className.Equals(className))
+            if (previous_type == null || !previous_className.Equals(className) || !previous_str.Equals(str))
             {
                 previous_type = null;
                 previous_className = null;
                 type = FindType(str, className);
                 previous_className = className;
+                previous_str = str;
                 previous_type = type;
             }
             else

@@ -155,7 +155,7 @@ namespace Sap
                 IntPtr descriptorPtr;
 
                 retCode = SAClrGlue_GetParameters( _parent, argTypes, actualArgs,
-                                                   hasReturn ? argTypes[actualArgs] :
+                                                   hasReturn ? argTypes[argTypes.Length - 1] :
                                                      (SADbType)(-1),  out descriptorPtr );
                 if( retCode < 0 )
                     return retCode;
@@ -222,6 +222,7 @@ namespace Sap
             long fileSize = file.Length;
             BinaryReader reader = new BinaryReader( new FileStream(assemblyName,FileMode.Open,FileAccess.Read));
             byte[] bArray = reader.ReadBytes((int)fileSize);
+            reader.Close();
             _marshal.Load( bArray );
             _loadedAssemblies.Add( assemblyName );
         }

@@ -69,6 +69,9 @@ namespace Sap
             }
             catch (SAException e)
             {
+                if( _conn != null )
+                    _conn.Dispose();
+                _conn = null;
                 sqlstate = e.Errors[0].SqlState;
                 return -1;
             }
@@ -79,9 +82,10 @@ namespace Sap
         public int ExecuteImmediate( String stmtText, out String sqlstate )
         {
             sqlstate = "";
+            SACommand cmd = null;
             try
             {
-                SACommand cmd = _conn.CreateCommand();
+                cmd = _conn.CreateCommand();
                 cmd.CommandText = stmtText;
                 cmd.Prepare();
                 cmd.ExecuteNonQuery();
@@ -89,6 +93,8 @@ namespace Sap
             }
             catch( SAException e )
             {
+                if( cmd != null )
+                    cmd.Dispose();
                 sqlstate = e.Errors[0].SqlState;
                 return -1;
             }
@@ -100,10 +106,11 @@ namespace Sap
         public int ExecuteImmediateUsingResultSet( String stmtText, IntPtr readerIndex, out String sqlstate )
         {
             sqlstate = "";
+            SACommand cmd = null;
             try
             {
                 IDataReader reader = _dataReaders[(int)readerIndex];
-                SACommand cmd = _conn.CreateCommand();
+                cmd = _conn.CreateCommand();
                 cmd.CommandText = stmtText;
                 cmd.Prepare();
                 for (int i = 0; i < reader.FieldCount; i++)
@@ -128,6 +135,8 @@ namespace Sap
             }
             catch (SAException e)
             {
+                if( cmd != null )
+                    cmd.Dispose();
                 sqlstate = e.Errors[0].SqlState;
                 return -1;
             }

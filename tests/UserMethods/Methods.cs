@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.IO;
 using Sap.Data.SQLAnywhere;
 using Sap.SQLAnywhere.Server;
 
@@ -57,6 +58,20 @@ namespace UserMethods
         public static DateTime AddDays(DateTime date, int days)
         {
             return date.AddDays(days);
+        }
+
+        // whether this process holds the file open: an open handle refuses a handle of its own
+        public static bool CanOpenAlone(string path)
+        {
+            try
+            {
+                new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
         }
 
         public static int Fail()
