@@ -82,14 +82,14 @@ namespace iAnywhere.VSPackage.SQLAnywhere {
                 while (i < tokens.Length) {
                     tokenEndIndex = i;
                     // a valid command token has to start with option separator(s)
-                    if (!IsSeparator(tokens[i][0]) || tokens[i].Length < 2) {
+                    if (tokens[i].Length < 2 || !IsSeparator(tokens[i][0])) {
                         SetError(ParsingError.UnrecognizedOpt, tokens[i]);
                         break;
                     }
 
                     // find out all tokens for this option
                     for (int j = i + 1; j < tokens.Length; j++) {
-                        if (IsSeparator(tokens[j][0])) {
+                        if (tokens[j].Length > 0 && IsSeparator(tokens[j][0])) {
                             tokenEndIndex = j - 1;
                             break;
                         }

@@ -12,6 +12,7 @@ namespace iAnywhere.VSIntegration.SQLAnywhere {
       // constants:
 
       const int KEY_READ = 131097;
+      const int KEY_WRITE = 131078;
       const int KEY_WOW64_32KEY = 0x0200;
       const int KEY_WOW64_64KEY = 0x0100;
       public static UIntPtr HKEY_LOCAL_MACHINE = new UIntPtr( 0x80000002 );
@@ -63,7 +64,7 @@ namespace iAnywhere.VSIntegration.SQLAnywhere {
          // from the .NET framework does not support the KEY_WOW64_ options.
          IntPtr hkResult;
          object rkey = null;
-         int err = RegOpenKeyEx( hKeyRoot, strKey, 0, samDesired, out hkResult );
+         int err = RegOpenKeyEx( hKeyRoot, strKey, 0, writable ? samDesired | KEY_WRITE : samDesired, out hkResult );
          if( err == 0 ) {
 
             // Using reflection we get around the protected constructor problem, this code creates:
@@ -77,7 +78,7 @@ namespace iAnywhere.VSIntegration.SQLAnywhere {
             type = typeof( RegistryKey );
             ci = FindConstructorInfo( type, "SafeRegistryHandle", "Boolean", "RegistryView" );
             if( HasRegistryView( ci ) ) {
-               object regView = Enum.Parse( asm.GetType( "Microsoft.Win32.RegistryView" ), "Registry64" );
+               object regView = Enum.Parse( asm.GetType( "Microsoft.Win32.RegistryView" ), ( samDesired & KEY_WOW64_32KEY ) != 0 ? "Registry32" : "Registry64" );
                rkey = ci.Invoke( new object[] { safeRegHandle, writable, regView } );
             } else {
                rkey = ci.Invoke( new object[] { safeRegHandle, writable } );
