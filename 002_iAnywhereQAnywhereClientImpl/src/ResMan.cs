@@ -70,7 +70,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
             {
                 if (cache.ContainsKey(stringID))
                 {
-                    ret = (String)cache[stringID];
+                    ret = cache[stringID];
                 }
                 else
                 {
@@ -130,7 +130,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
             {
                 if (cache.ContainsKey(stringID))
                 {
-                    ret = (String)cache[stringID];
+                    ret = cache[stringID];
                 }
                 else
                 {
