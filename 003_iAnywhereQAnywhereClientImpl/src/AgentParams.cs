@@ -25,7 +25,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
 		// listener sendport
 		private int listenerSendPort;
 		// listener receiveport
-		private int listenerReceievePort;
+		private int listenerReceivePort;
 		// push type
 		private PushTypes push;
 
@@ -296,11 +296,11 @@ namespace iAnywhere.QAnywhere.ClientImpl
 		{
 			get
 			{
-				return listenerReceievePort;
+				return listenerReceivePort;
 			}
 			set
 			{
-				listenerReceievePort = value;
+				listenerReceivePort = value;
 			}
 		}
 

@@ -1042,7 +1042,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
             }
             
             AddDefaultFilter(builder);
-            AddFilterToStatement(builder, (Filter)filter, (standardFilter == null));
+            AddFilterToStatement(builder, filter, (standardFilter == null));
         }
 
         public IEnumerator GetValues(String valueExpr, Filter filter, Object[] paramz, bool distinct, BeanRepositoryTransaction transaction)
@@ -1532,7 +1532,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
 
         private void BindParameter(IDbCommand cmd, Object val)
         {
-            IDbDataParameter param = (IDbDataParameter)cmd.CreateParameter();
+            IDbDataParameter param = cmd.CreateParameter();
             IDataParameter dataParam = param;
 
             if (val == null || (val.GetType().Equals(typeof(byte[])) && ((byte[]) val).Length == 0))
@@ -1727,7 +1727,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
             }
         }
 
-        private void AddParamtersToWhereClause(StringBuilder builder, ArrayList props, bool firstSet)
+        private void AddParametersToWhereClause(StringBuilder builder, ArrayList props, bool firstSet)
         {
             foreach (PropertyInfo info in props)
             {
@@ -1811,8 +1811,8 @@ namespace iAnywhere.QAnywhere.ClientImpl
 
             for (i = 0; i < schemaHelpers.Length; i++)
             {
-                AddParamtersToWhereClause(buf, keyProps[i], firstSet);
-                AddParamtersToWhereClause(tmpBuf, keyProps[i], firstSet);
+                AddParametersToWhereClause(buf, keyProps[i], firstSet);
+                AddParametersToWhereClause(tmpBuf, keyProps[i], firstSet);
                 firstSet = false;
             }
 
@@ -1888,7 +1888,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
             }
 
             buf.Append(" where ");
-            AddParamtersToWhereClause(buf, keyProps[0], true);
+            AddParametersToWhereClause(buf, keyProps[0], true);
 
             updateStatementStr = buf.ToString();
             buf.Remove(0, buf.Length);
@@ -1898,7 +1898,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
 
             deleteStatementStr = buf.ToString();
             buf.Append(" where ");
-            AddParamtersToWhereClause(buf, keyProps[0], true);
+            AddParametersToWhereClause(buf, keyProps[0], true);
             deleteOneStatementStr = buf.ToString();
         }
 

@@ -24,7 +24,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
             repos.initialize(new SchemaHelper[]{partHelperM,partHelperD,partHelperDS}, 
                 typeof(MessageObject),
                 typeof(MessageObject), 
-                (Filter)h);
+                h);
         }    
     }
 

@@ -123,7 +123,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
 				// 01. Bool, char and sbyte skip the reversal.
 				case TypeCode.Double:
 					writer.Write((byte)'D');
-					val =(byte[]) BitConverter.GetBytes(((double)obj));
+					val = BitConverter.GetBytes(((double)obj));
 					obj = BitConverter.ToDouble(ChangeEndian(val), 0);
 					writer.Write((double)obj);
 					break;

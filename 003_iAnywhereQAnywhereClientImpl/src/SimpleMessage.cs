@@ -615,7 +615,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
 			// gives null.
 			CheckSpecialMessageProperty(propName);
 			object res = props[propName];
-			return res == null ? (string) null : res.ToString();
+			return res == null ? null : res.ToString();
 		}
         
 		
@@ -678,7 +678,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
 					// UInt16 fits in int and UInt32 fits in long, so both widen without loss.
 					case System.TypeCode.UInt16: 
 						System.UInt16 valUInt16 = (System.UInt16) val; 
-						SetIntProperty(propName, ((System.Int32) valUInt16)); break; 
+						SetIntProperty(propName, valUInt16); break; 
 					case System.TypeCode.UInt32: 
 						System.UInt32 valUInt32 = (System.UInt32) val; 
 						SetLongProperty(propName, (valUInt32));

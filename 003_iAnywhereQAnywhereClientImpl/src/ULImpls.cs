@@ -183,7 +183,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
 
     public override IEnumerator GetNames(BeanRepositoryTransaction trans)
     {
-      return globalPropRepos.GetValues("Name", (Filter)null, (object[])null, true, trans);
+      return globalPropRepos.GetValues("Name", null, null, true, trans);
     }
 
     public override GlobalPropertyObject Get(string propName, BeanRepositoryTransaction trans)
@@ -245,12 +245,12 @@ namespace iAnywhere.QAnywhere.ClientImpl
 
     public override SynchronizationStatusObject Get()
     {
-      return (SynchronizationStatusObject)syncStatRepos.GetFirstByFilter((Filter)null, (object[])null);
+      return (SynchronizationStatusObject)syncStatRepos.GetFirstByFilter(null, null);
     }
     
     public override SynchronizationStatusObject Get(BeanRepositoryTransaction trans)
     {
-      return (SynchronizationStatusObject)syncStatRepos.GetFirstByFilter((Filter)null, (object[])null, trans);
+      return (SynchronizationStatusObject)syncStatRepos.GetFirstByFilter(null, null, trans);
     }
   }
 }

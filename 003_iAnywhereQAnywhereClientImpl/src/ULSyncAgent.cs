@@ -104,7 +104,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
                                             "ias_Network.RAS",
                                             "ias_Network.IP",
                                             "ias_Network.MAC"};
-                            StringBuilder sbuf = new StringBuilder((int)(content.Length));
+                            StringBuilder sbuf = new StringBuilder(content.Length);
                             bool netStat = false;
                             for (int i = 0, propNum = 0; propNum < propNames.Length; )
                             {
@@ -163,7 +163,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
 
                             String[,] keys = {{"ias_StoreVersion", Convert.ToString(90), Convert.ToString((short)0)},
                                               {"ias_StoreInitialized", "true", Convert.ToString((short)0)},
-                                              {"ias_Stored_End_Progress", Convert.ToString((int)0),Convert.ToString((short)3)}};
+                                              {"ias_Stored_End_Progress", Convert.ToString(0),Convert.ToString((short)3)}};
 
                             SetDefaultGlobalProperties(conn, keys);
                             SetAgentID(conn, agentId);
@@ -291,7 +291,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
         {
             ExecuteNonQuery(conn, @"alter table ml_qa_user_group.ml_qa_global_props_client_nosync drop Last_Modified");
             ExecuteNonQuery(conn, @"alter table ml_qa_user_group.ml_qa_global_props_client_nosync add Last_Modified unsigned bigint not null");
-            String[,] keys = { {"ias_Stored_End_Progress", Convert.ToString((int)0), Convert.ToString((short)3)},
+            String[,] keys = { {"ias_Stored_End_Progress", Convert.ToString(0), Convert.ToString((short)3)},
                                {"ias_StoreVersion", Convert.ToString(90), Convert.ToString((short)0)}};
             SetDefaultGlobalProperties(conn, keys);
         }
