@@ -15,7 +15,7 @@ namespace iAnywhere.VSPackage.SQLAnywhere {
         public bool Mandatory;
         public bool InternalUse;
         // if the option is found in the command line
-        public bool FundInCmdLine;
+        public bool FoundInCmdLine;
 
         public CmdLineOptionType Type;
         

@@ -110,7 +110,7 @@ namespace iAnywhere.VSPackage.SQLAnywhere {
                     opt.Token = tokens[i];
 
                     // if it's duplicated with the previous found options, return
-                    if (opt.FundInCmdLine) {
+                    if (opt.FoundInCmdLine) {
                         SetError(ParsingError.DuplicateOpt, opt.Token);
                         break;
                     }
@@ -152,7 +152,7 @@ namespace iAnywhere.VSPackage.SQLAnywhere {
                     }
 
                     // turn on "found" flag
-                    opt.FundInCmdLine = true;
+                    opt.FoundInCmdLine = true;
                     // call FoundOption callback function to give a chance for sub class to handle it
                     FoundOption(opt);
                     i = tokenEndIndex + 1;
@@ -162,7 +162,7 @@ namespace iAnywhere.VSPackage.SQLAnywhere {
             // check MANDATORY option
             if (_error == null) {
                 foreach (CmdLineOption opt in _CmdLineOptions) {
-                    if (opt.Mandatory && !opt.FundInCmdLine) {
+                    if (opt.Mandatory && !opt.FoundInCmdLine) {
                         SetError(ParsingError.OptMissing, _separators[0] + opt.LongName);
                         break;
                     }
@@ -179,7 +179,7 @@ namespace iAnywhere.VSPackage.SQLAnywhere {
                                 sb.Append(", ");
                             }
                             sb.AppendFormat("'{0}'", optGroup.CmdLineOptions[i].ShortName);
-                            if (optGroup.CmdLineOptions[i].FundInCmdLine) {
+                            if (optGroup.CmdLineOptions[i].FoundInCmdLine) {
                                 count++;
                             }
                         }

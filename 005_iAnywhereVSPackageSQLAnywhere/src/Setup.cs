@@ -21,7 +21,7 @@ namespace iAnywhere.VSPackage.SQLAnywhere {
         public static int Main(string[] args) {
             SetupCommandLineParser parser = new SetupCommandLineParser();
             bool parsed = parser.Parse(args, null);
-            if (!parser.Silient) {
+            if (!parser.Silent) {
                 HelpInfo.DisplayCopyright();
             }
 
@@ -35,7 +35,7 @@ namespace iAnywhere.VSPackage.SQLAnywhere {
                 HelpInfo.DisplayHelpInfo(parser);
                 return 0;
             }
-            s_silent = parser.Silient;
+            s_silent = parser.Silent;
             s_logFile = parser.LogFile;
             if (Run(parser)) {
                 Print(Strings.GetString(Strings.MiscSucceeded));

@@ -76,7 +76,7 @@ namespace iAnywhere.VSPackage.SQLAnywhere {
                 return (string) this["rootsuffix"];
             }
         }
-        public bool Silient {
+        public bool Silent {
             get {
                 return (bool) this["silent"];
             }
