@@ -2,7 +2,7 @@
  * Lets the user choose, for each feature, to add it or remove it and whether to preserve existing
  * data, then runs the setup through the shared SetupWizardSheet.SetupCore. Each activation reads
  * the installed feature versions to show a detected flag per row, and enables Next only while some
- * add or remove box is checked. EnsureSigleSelect keeps each add/remove pair mutually exclusive
+ * add or remove box is checked. EnsureSingleSelect keeps each add/remove pair mutually exclusive
  * and refreshes the buttons. Next registers one modification per checked row and runs the setup.
  * On failure it cancels the move and clears both the sheet's log and the registered modifications.
  */
@@ -53,15 +53,14 @@ namespace SASetupAspNet {
             else{
                 SetWizardButtons(WizardButtons.Back);
             }
-            // Indices 1 to 5 map to membership, roles, profile, personalization and web events,
-            // and index 0 is not read here. Any value other than the string "0" shows that row's
-            // flag.
+            // Index 0, the common part, is not read here. Any value other than the string "0"
+            // shows that row's flag.
             string[] sVersions = SetupWizardSheet.SetupCore.GetInstalledFeatureVersions();
-            lblFlagMem.Visible = sVersions[1] != "0";
-            lblFlagRol.Visible = sVersions[2] != "0";
-            lblFlagPro.Visible = sVersions[3] != "0";
-            lblFlagPer.Visible = sVersions[4] != "0";
-            lblFlagWbe.Visible = sVersions[5] != "0";
+            lblFlagMem.Visible = sVersions[(int)Feature.Membership] != "0";
+            lblFlagRol.Visible = sVersions[(int)Feature.Roles] != "0";
+            lblFlagPro.Visible = sVersions[(int)Feature.Profile] != "0";
+            lblFlagPer.Visible = sVersions[(int)Feature.Personalization] != "0";
+            lblFlagWbe.Visible = sVersions[(int)Feature.WebEvents] != "0";
             // Resource text replaces the designer text on every activation, including the text of
             // the flag labels made visible above.
             SetupWizardSheet sheet = (SetupWizardSheet)GetWizard();
@@ -131,7 +130,7 @@ namespace SASetupAspNet {
         }
 
         // Enforce that cannot have both actions on the same feature
-        private void EnsureSigleSelect(CheckBox current, CheckBox opposite){
+        private void EnsureSingleSelect(CheckBox current, CheckBox opposite){
             // Only a check clears the opposite box; unchecking leaves the pair alone. Clearing the
             // opposite box raises its CheckedChanged, which calls back here with the roles
             // swapped. That call sees an unchecked box and only recomputes the buttons, so the
@@ -162,44 +161,44 @@ namespace SASetupAspNet {
         /// Each handler passes its own box first and the box in the other column of the same row
         /// second.
         /// </summary>
-        private void ckhAddMem_CheckedChanged(object sender, EventArgs e) {
-            EnsureSigleSelect(chkAddMem, chkRmvMem);
+        private void chkAddMem_CheckedChanged(object sender, EventArgs e) {
+            EnsureSingleSelect(chkAddMem, chkRmvMem);
         }
 
         private void chkAddRol_CheckedChanged(object sender, EventArgs e) {
-            EnsureSigleSelect(chkAddRol, chkRmvRol);
+            EnsureSingleSelect(chkAddRol, chkRmvRol);
         }
 
         private void chkAddPro_CheckedChanged(object sender, EventArgs e) {
-            EnsureSigleSelect(chkAddPro, chkRmvPro);
+            EnsureSingleSelect(chkAddPro, chkRmvPro);
         }
 
         private void chkAddPer_CheckedChanged(object sender, EventArgs e) {
-            EnsureSigleSelect(chkAddPer, chkRmvPer);
+            EnsureSingleSelect(chkAddPer, chkRmvPer);
         }
 
         private void chkAddWbe_CheckedChanged(object sender, EventArgs e) {
-            EnsureSigleSelect(chkAddWbe, chkRmvWbe);
+            EnsureSingleSelect(chkAddWbe, chkRmvWbe);
         }
 
         private void chkRmvMem_CheckedChanged(object sender, EventArgs e) {
-            EnsureSigleSelect(chkRmvMem, chkAddMem);
+            EnsureSingleSelect(chkRmvMem, chkAddMem);
         }
 
         private void chkRmvRol_CheckedChanged(object sender, EventArgs e) {
-            EnsureSigleSelect(chkRmvRol, chkAddRol);
+            EnsureSingleSelect(chkRmvRol, chkAddRol);
         }
 
         private void chkRmvPro_CheckedChanged(object sender, EventArgs e) {
-            EnsureSigleSelect(chkRmvPro, chkAddPro);
+            EnsureSingleSelect(chkRmvPro, chkAddPro);
         }
 
         private void chkRmvPer_CheckedChanged(object sender, EventArgs e) {
-            EnsureSigleSelect(chkRmvPer, chkAddPer);
+            EnsureSingleSelect(chkRmvPer, chkAddPer);
         }
 
         private void chkRmvWbe_CheckedChanged(object sender, EventArgs e) {
-            EnsureSigleSelect(chkRmvWbe, chkAddWbe);
+            EnsureSingleSelect(chkRmvWbe, chkAddWbe);
         }
 
         protected override void Dispose(bool disposing) {
@@ -314,7 +313,7 @@ namespace SASetupAspNet {
             this.chkAddMem.Size = new System.Drawing.Size(15, 14);
             this.chkAddMem.TabIndex = 2;
             this.chkAddMem.UseVisualStyleBackColor = true;
-            this.chkAddMem.CheckedChanged += new System.EventHandler(this.ckhAddMem_CheckedChanged);
+            this.chkAddMem.CheckedChanged += new System.EventHandler(this.chkAddMem_CheckedChanged);
             // 
             // chkRmvMem
             // 
