@@ -32,27 +32,27 @@ namespace Sap
         private Thread _myThread;
         private Type _saRes;
 
-        [DllImport( "dbclrenv17.dll", CharSet = CharSet.Unicode )]
+        [DllImport( SAClrConsts.c_GlueDll, CharSet = CharSet.Unicode )]
         extern static IntPtr SAClrGlue_InitLoader( IntPtr sdkHandle );
-        [DllImport( "dbclrenv17.dll", CharSet = CharSet.Unicode )]
+        [DllImport( SAClrConsts.c_GlueDll, CharSet = CharSet.Unicode )]
         extern static void SAClrGlue_FiniLoader( IntPtr parent );
-        [DllImport( "dbclrenv17.dll", CharSet = CharSet.Unicode )]
+        [DllImport( SAClrConsts.c_GlueDll, CharSet = CharSet.Unicode )]
         extern static IntPtr SAClrGlue_GetConnection( IntPtr parent );
-        [DllImport( "dbclrenv17.dll", CharSet = CharSet.Unicode )]
+        [DllImport( SAClrConsts.c_GlueDll, CharSet = CharSet.Unicode )]
         extern unsafe static byte * SAClrGlue_GetAssembly( IntPtr loader, String assemblyName,
                                                             out int assemblySize );
-        [DllImport( "dbclrenv17.dll", CharSet = CharSet.Unicode )]
+        [DllImport( SAClrConsts.c_GlueDll, CharSet = CharSet.Unicode )]
         extern static int SAClrGlue_FreeAssembly( IntPtr loader );
-        [DllImport( "dbclrenv17.dll", CharSet = CharSet.Unicode )]
+        [DllImport( SAClrConsts.c_GlueDll, CharSet = CharSet.Unicode )]
         extern static int SAClrGlue_GetParameters( IntPtr loader, SADbType[] argTypes,
                                            int numArgs, SADbType returnType,
                                            out IntPtr parmArray );
-        [DllImport( "dbclrenv17.dll", CharSet = CharSet.Unicode )]
+        [DllImport( SAClrConsts.c_GlueDll, CharSet = CharSet.Unicode )]
         extern static int SAClrGlue_GetOutputDescriptor( IntPtr parent,
                                               out IntPtr parms );
-        [DllImport( "dbclrenv17.dll", CharSet = CharSet.Unicode )]
+        [DllImport( SAClrConsts.c_GlueDll, CharSet = CharSet.Unicode )]
         extern static int SAClrGlue_SetOutputDescriptor( IntPtr parent );
-        [DllImport( "dbclrenv17.dll", CharSet = CharSet.Unicode )]
+        [DllImport( SAClrConsts.c_GlueDll, CharSet = CharSet.Unicode )]
         extern static int SAClrGlue_SetError( IntPtr parent, String error );
 
         public SAClrClassLoader( IntPtr sdkHandle )
@@ -122,7 +122,6 @@ namespace Sap
                         String.Format( GetResString( IDS_EE_CLR_INVALID_METHOD_SIGNATURE  ), methodSig ) );
                 }
                 GroupCollection groups = match.Groups;
-                String nouse = groups[1].ToString();
                 String assemblyName = groups[2].ToString();
                 String className = groups[3].ToString();
                 String methodName = groups[4].ToString();

@@ -57,8 +57,8 @@ namespace Sap
        private IntPtr ADNCb_FreeDescriptor_func;
 
        // A function pointer (as an integer in order to support 64-bit
-       // platforms) to the ADNCb_DescribeParamter call-back routine.
-       private IntPtr ADNCb_DescribeParamter_func;
+       // platforms) to the ADNCb_DescribeParameter call-back routine.
+       private IntPtr ADNCb_DescribeParameter_func;
 
        // A function pointer (as an integer in order to support 64-bit
        // platforms) to the ADNCb_DescribeNextResultSet call-back routine.
@@ -119,7 +119,7 @@ namespace Sap
                                IntPtr ADNCb_ExecuteImmediateUsingResultSet_parm,
                                IntPtr ADNCb_AllocateDescriptor_parm,
                                IntPtr ADNCb_FreeDescriptor_parm,
-                               IntPtr ADNCb_DescribeParamter_parm,
+                               IntPtr ADNCb_DescribeParameter_parm,
                                IntPtr ADNCb_DescribeNextResultSet_parm,
                                IntPtr ADNCb_StmtInit_parm, IntPtr ADNCb_StmtFini_parm,
                                IntPtr ADNCb_Execute_parm,
@@ -139,7 +139,7 @@ namespace Sap
          ADNCb_ExecuteImmediateUsingResultSet_func = ADNCb_ExecuteImmediateUsingResultSet_parm;
          ADNCb_AllocateDescriptor_func = ADNCb_AllocateDescriptor_parm;
          ADNCb_FreeDescriptor_func = ADNCb_FreeDescriptor_parm;
-         ADNCb_DescribeParamter_func = ADNCb_DescribeParamter_parm;
+         ADNCb_DescribeParameter_func = ADNCb_DescribeParameter_parm;
          ADNCb_DescribeNextResultSet_func = ADNCb_DescribeNextResultSet_parm;
          ADNCb_StmtInit_func  = ADNCb_StmtInit_parm;
          ADNCb_StmtFini_func  = ADNCb_StmtFini_parm;
@@ -163,7 +163,7 @@ namespace Sap
     // Called by the managedmain function to initialize the environment.
     [UnmanagedFunctionPointer (CallingConvention.StdCall, CharSet = CharSet.Unicode)]
     internal unsafe delegate IntPtr ADNCb_Init (out string sqlstate);    
-    [DllImport("dbclrenv17.dll", EntryPoint="SAClrGlue_Start", CharSet=CharSet.Unicode)]
+    [DllImport(SAClrConsts.c_GlueDll, EntryPoint="SAClrGlue_Start", CharSet=CharSet.Unicode)]
     private static extern unsafe int SAClrGlue_Start(
       string eng, string dbn, string uid, string pwd, IntPtr create, IntPtr free, IntPtr exec,
       IntPtr interrupt, IntPtr setThread, AdoNetCallbacks * cb);
@@ -200,7 +200,7 @@ namespace Sap
     [UnmanagedFunctionPointer (CallingConvention.StdCall, CharSet = CharSet.Unicode)]
     internal unsafe delegate int ADNCb_FreeDescriptor(IntPtr connHandle, IntPtr parmsHandle, out string sqlstate);
     [UnmanagedFunctionPointer (CallingConvention.StdCall, CharSet = CharSet.Unicode)]
-    internal unsafe delegate int ADNCb_DescribeParamter(IntPtr connHandle, IntPtr parmsHandle, Int32 index, Int32 dir, Int32 type, out string sqlstate);
+    internal unsafe delegate int ADNCb_DescribeParameter(IntPtr connHandle, IntPtr parmsHandle, Int32 index, Int32 dir, Int32 type, out string sqlstate);
     [UnmanagedFunctionPointer (CallingConvention.StdCall, CharSet = CharSet.Unicode)]
     internal unsafe delegate int ADNCb_DescribeNextResultSet(IntPtr connHandle, out Int32 numCols, out IntPtr types, out IntPtr dataReaderHandle, out string sqlstate);
     [UnmanagedFunctionPointer (CallingConvention.StdCall, CharSet = CharSet.Unicode)]
@@ -238,7 +238,7 @@ namespace Sap
     private static ADNCb_ExecuteImmediateUsingResultSet s_ExecuteImmediateUsingResultSet = new ADNCb_ExecuteImmediateUsingResultSet(ADNCb_ExecuteImmediateUsingResultSet_call);
     private static ADNCb_AllocateDescriptor s_AllocateDescriptor = new ADNCb_AllocateDescriptor(ADNCb_AllocateDescriptor_call);
     private static ADNCb_FreeDescriptor s_FreeDescriptor = new ADNCb_FreeDescriptor(ADNCb_FreeDescriptor_call);
-    private static ADNCb_DescribeParamter s_DescribeParamter = new ADNCb_DescribeParamter(ADNCb_DescribeParamter_call);
+    private static ADNCb_DescribeParameter s_DescribeParameter = new ADNCb_DescribeParameter(ADNCb_DescribeParameter_call);
     private static ADNCb_DescribeNextResultSet s_DescribeNextResultSet = new ADNCb_DescribeNextResultSet(ADNCb_DescribeNextResultSet_call);
     private static ADNCb_StmtInit s_StmtInit = new ADNCb_StmtInit(ADNCb_StmtInit_call);
     private static ADNCb_StmtFini s_StmtFini = new ADNCb_StmtFini(ADNCb_StmtFini_call);
@@ -295,7 +295,7 @@ namespace Sap
         Marshal.GetFunctionPointerForDelegate(s_ExecuteImmediateUsingResultSet),
         Marshal.GetFunctionPointerForDelegate(s_AllocateDescriptor),
         Marshal.GetFunctionPointerForDelegate(s_FreeDescriptor),
-        Marshal.GetFunctionPointerForDelegate(s_DescribeParamter),
+        Marshal.GetFunctionPointerForDelegate(s_DescribeParameter),
         Marshal.GetFunctionPointerForDelegate(s_DescribeNextResultSet),
         Marshal.GetFunctionPointerForDelegate(s_StmtInit),
         Marshal.GetFunctionPointerForDelegate(s_StmtFini),
@@ -324,7 +324,7 @@ namespace Sap
     }
     #endregion Main
 
-    #region Inplementations
+    #region Implementations
 
     [System.Security.Permissions.PermissionSetAttribute(System.Security.Permissions.SecurityAction.LinkDemand, Name="FullTrust")] 
     private static int Execute (IntPtr loaderHandle, string methodSig) {
@@ -424,7 +424,7 @@ namespace Sap
     }
 
     [System.Security.Permissions.PermissionSetAttribute(System.Security.Permissions.SecurityAction.LinkDemand, Name="FullTrust")] 
-    private static int ADNCb_DescribeParamter_call(IntPtr connHandle, IntPtr parmsHandle,
+    private static int ADNCb_DescribeParameter_call(IntPtr connHandle, IntPtr parmsHandle,
       Int32 index, Int32 dir, Int32 type, out string sqlstate) {
       SAClrConn conn = (SAClrConn) s_Conns[connHandle];
       DescriptorCollection desc = (DescriptorCollection) s_Parms[parmsHandle];
@@ -548,6 +548,6 @@ namespace Sap
       return stmt.GetString (pos, out val, out sqlstate);
     }
 
-    #endregion Inplementations
+    #endregion Implementations
   };//class SAClrMain
 }//namespace Sap

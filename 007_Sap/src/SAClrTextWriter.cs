@@ -12,7 +12,7 @@ namespace Sap
     {
         private IntPtr _parent;
 
-        [DllImport( "dbclrenv17.dll", CharSet = CharSet.Unicode )]
+        [DllImport( SAClrConsts.c_GlueDll, CharSet = CharSet.Unicode )]
         extern static void SAClrGlue_WriteConsole( IntPtr parent, String text );
 
         public SAClrTextWriter( IntPtr parent )
