@@ -73,7 +73,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
 	{
 	    // The cast gives the null a definite type, so the call binds to the overload that takes a
 	    // parameter array; this form passes no parameters.
-	    delegateRepository.CustomStatement(sql, null, isQuery);
+	    delegateRepository.CustomStatement(sql, (Object[])null, isQuery);
 	}
 
 	public void CustomStatement(String sql, Object[] paramz, bool isQuery) 
@@ -149,7 +149,7 @@ namespace iAnywhere.QAnywhere.ClientImpl
 	{
 	    // This is the same typed-null cast as the form without a transaction, with the transaction
 	    // added.
-	    delegateRepository.CustomStatement(sql, null, isQuery, transaction);
+	    delegateRepository.CustomStatement(sql, (Object[])null, isQuery, transaction);
 	}
 
 	public void CustomStatement(String sql, Object[] paramz, bool isQuery, BeanRepositoryTransaction transaction) 
